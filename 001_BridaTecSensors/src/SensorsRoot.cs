@@ -1,0 +1,5 @@
+namespace BridaTec.Sensors;
+
+public class SensorsRoot
+{
+}

@@ -1,0 +1,112 @@
+using System.IO.Pipes;
+using System.Text.Json;
+using BridaTec.Core;
+
+namespace BridaTec.App;
+
+public sealed class HardwareServiceClient : IAsyncDisposable
+{
+    private readonly SemaphoreSlim _requestGate = new(1, 1);
+    private NamedPipeClientStream? _pipe;
+    private StreamReader? _reader;
+    private StreamWriter? _writer;
+    private bool _disposed;
+
+    public async Task<bool> PingAsync(CancellationToken cancellationToken = default)
+    {
+        return await SendCommandAsync("PING", cancellationToken) == "PONG";
+    }
+
+    public async Task<SensorSnapshot?> GetSnapshotAsync(CancellationToken cancellationToken = default)
+    {
+        string response = await SendCommandAsync("GET_SNAPSHOT", cancellationToken);
+        if (string.IsNullOrWhiteSpace(response) || response == "NO_SNAPSHOT")
+        {
+            return null;
+        }
+
+        return JsonSerializer.Deserialize(response, HardwareJsonContext.Default.SensorSnapshot);
+    }
+
+    private async Task<string> SendCommandAsync(string command, CancellationToken cancellationToken)
+    {
+        ObjectDisposedException.ThrowIf(_disposed, this);
+
+        await _requestGate.WaitAsync(cancellationToken);
+        try
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    await EnsureConnectedAsync(cancellationToken);
+                    await _writer!.WriteLineAsync(command);
+                    return await _reader!.ReadLineAsync(cancellationToken)
+                        ?? throw new IOException("Hardware service disconnected.");
+                }
+                catch (IOException) when (attempt == 0 && !cancellationToken.IsCancellationRequested)
+                {
+                    ResetConnection();
+                }
+            }
+        }
+        finally
+        {
+            _requestGate.Release();
+        }
+    }
+
+    private async Task EnsureConnectedAsync(CancellationToken cancellationToken)
+    {
+        if (_pipe?.IsConnected == true)
+        {
+            return;
+        }
+
+        ResetConnection();
+        _pipe = new NamedPipeClientStream(
+            ".",
+            "BridaTec.HardwareService",
+            PipeDirection.InOut,
+            PipeOptions.Asynchronous);
+
+        await _pipe.ConnectAsync(3000, cancellationToken);
+        _reader = new StreamReader(_pipe, leaveOpen: true);
+        _writer = new StreamWriter(_pipe, leaveOpen: true) { AutoFlush = true };
+    }
+
+    private void ResetConnection()
+    {
+        _writer?.Dispose();
+        _reader?.Dispose();
+        _pipe?.Dispose();
+        _writer = null;
+        _reader = null;
+        _pipe = null;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        if (_disposed)
+        {
+            return;
+        }
+
+        await _requestGate.WaitAsync();
+        try
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            _disposed = true;
+            ResetConnection();
+        }
+        finally
+        {
+            _requestGate.Release();
+            _requestGate.Dispose();
+        }
+    }
+}

@@ -1,0 +1,711 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Pipes;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using BridaTec.Core;
+
+namespace BridaTec.App;
+
+public partial class MainWindow : Window
+{
+    void ShowProfilesWindow()
+    {
+        EnsureBuiltInProfiles();
+
+        var window = CreateToolWindow(_language == "pl-PL" ? "Profile" : "Profiles", 760, 620);
+
+        var root = new Grid { Margin = new Thickness(22) };
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        root.RowDefinitions.Add(new RowDefinition());
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+        var header = new Grid { Margin = new Thickness(0, 0, 0, 16) };
+        header.ColumnDefinitions.Add(new ColumnDefinition());
+        header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+        var titleStack = new StackPanel();
+        titleStack.Children.Add(new TextBlock
+        {
+            Text = _language == "pl-PL" ? "Profile" : "Profiles",
+            FontSize = 24, FontWeight = FontWeights.SemiBold, Foreground = ThemeBrush("TextPrimary")
+        });
+        titleStack.Children.Add(new TextBlock
+        {
+            Text = _language == "pl-PL"
+                ? "Przełączaj zapisane konfiguracje monitorowania bez zmieniania ustawień aplikacji."
+                : "Switch monitoring configurations without changing global app behaviour.",
+            FontSize = 12, Foreground = ThemeBrush("TextSecondary"),
+            Margin = new Thickness(0, 4, 0, 0)
+        });
+        header.Children.Add(titleStack);
+
+        var close = MakePopupCloseButton();
+        close.Click += (_, _) => window.Close();
+        Grid.SetColumn(close, 1);
+        header.Children.Add(close);
+        root.Children.Add(header);
+
+        var listLabel = new TextBlock
+        {
+            Text = _language == "pl-PL" ? "DOSTĘPNE PROFILE" : "AVAILABLE PROFILES",
+            FontSize = 11, FontWeight = FontWeights.SemiBold,
+            Foreground = ThemeBrush("Accent"), Margin = new Thickness(0, 0, 0, 9)
+        };
+        Grid.SetRow(listLabel, 1);
+        root.Children.Add(listLabel);
+
+        var list = new ListBox
+        {
+            Background = Brushes.Transparent, BorderThickness = new Thickness(0),
+            Foreground = ThemeBrush("TextPrimary"), Padding = new Thickness(0)
+        };
+        Grid.SetRow(list, 2);
+        root.Children.Add(list);
+
+        var itemStyle = new Style(typeof(ListBoxItem));
+        itemStyle.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(0)));
+        itemStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, 0, 9)));
+        itemStyle.Setters.Add(new Setter(Control.BackgroundProperty, Brushes.Transparent));
+        itemStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
+        list.ItemContainerStyle = itemStyle;
+
+        var actions = new Grid { Margin = new Thickness(0, 14, 0, 0) };
+        actions.ColumnDefinitions.Add(new ColumnDefinition());
+        actions.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+        var managementButtons = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+        var create = MakeToolButton(_language == "pl-PL" ? "Utwórz" : "Create");
+        var edit = MakeToolButton(_language == "pl-PL" ? "Edytuj" : "Edit");
+        var duplicate = MakeToolButton(_language == "pl-PL" ? "Duplikuj" : "Duplicate");
+        var rename = MakeToolButton(_language == "pl-PL" ? "Zmień nazwę" : "Rename");
+        var delete = MakeToolButton(_language == "pl-PL" ? "Usuń" : "Delete");
+        managementButtons.Children.Add(create);
+        managementButtons.Children.Add(edit);
+        managementButtons.Children.Add(duplicate);
+        managementButtons.Children.Add(rename);
+        managementButtons.Children.Add(delete);
+        actions.Children.Add(managementButtons);
+
+        var apply = MakeToolButton(_language == "pl-PL" ? "Zastosuj profil" : "Apply profile");
+        Grid.SetColumn(apply, 1);
+        actions.Children.Add(apply);
+
+        Grid.SetRow(actions, 3);
+        root.Children.Add(actions);
+
+        void Refresh(string? selectName = null)
+        {
+            list.Items.Clear();
+            foreach (var info in _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit).OrderBy(p => p.Name, StringComparer.OrdinalIgnoreCase))
+            {
+                var profile = info.Profile;
+                var card = new Border
+                {
+                    Padding = new Thickness(15), CornerRadius = new CornerRadius(10),
+                    Background = ThemeBrush("CardBackground"), BorderThickness = new Thickness(1),
+                    BorderBrush = info.IsActive ? ThemeBrush("Accent") : ThemeBrush("Border")
+                };
+                var grid = new Grid();
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                var textStack = new StackPanel();
+                textStack.Children.Add(new TextBlock
+                {
+                    Text = $"{profile.Name}  {(info.IsBuiltIn ? (_language == "pl-PL" ? "Wbudowany" : "Built-in") : (_language == "pl-PL" ? "Własny" : "Custom"))}",
+                    Foreground = ThemeBrush("TextPrimary"), FontSize = 14
+                });
+                textStack.Children.Add(new TextBlock
+                {
+                    Text = profile.Description, Foreground = ThemeBrush("TextSecondary"), FontSize = 12,
+                    TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 5, 0, 0)
+                });
+                grid.Children.Add(textStack);
+                var tag = new TextBlock
+                {
+                    Text = info.IsActive ? (_language == "pl-PL" ? "Aktywny" : "Active") : "",
+                    Foreground = ThemeBrush("Accent"), FontSize = 12, VerticalAlignment = System.Windows.VerticalAlignment.Center
+                };
+                Grid.SetColumn(tag, 1);
+                grid.Children.Add(tag);
+                card.Child = grid;
+                list.Items.Add(new ListBoxItem { Content = card, Tag = profile.Name });
+            }
+            if (selectName != null)
+            {
+                for (int i = 0; i < list.Items.Count; i++)
+                    if (((ListBoxItem)list.Items[i]).Tag is string n && string.Equals(n, selectName, StringComparison.OrdinalIgnoreCase))
+                    { list.SelectedIndex = i; break; }
+            }
+            if (list.SelectedIndex < 0 && list.Items.Count > 0) list.SelectedIndex = 0;
+        }
+
+        ProfileConfiguration? Selected()
+        {
+            if (list.SelectedItem is not ListBoxItem item || item.Tag is not string name) return null;
+            return _profileManager.FindProfile(name);
+        }
+
+        list.SelectionChanged += (_, _) =>
+        {
+            var selected = Selected();
+            var profiles = _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit);
+            var info = profiles.FirstOrDefault(p => selected != null && string.Equals(p.Profile.Name, selected.Name, StringComparison.OrdinalIgnoreCase));
+            bool builtIn = info.IsBuiltIn;
+            bool active = (selected != null && string.Equals(selected.Name, _profileManager.ActiveProfileName, StringComparison.OrdinalIgnoreCase))
+                || (selected != null && _settings.ShowActiveProfileUntilExit && string.Equals(selected.Name, _profileManager.RequestedProfileName, StringComparison.OrdinalIgnoreCase));
+            edit.IsEnabled = selected != null && !builtIn;
+            duplicate.IsEnabled = selected != null;
+            rename.IsEnabled = selected != null && !builtIn && (!active || !_settings.ShowActiveProfileUntilExit);
+            delete.IsEnabled = selected != null && !builtIn && !active;
+        };
+        list.MouseDoubleClick += (_, _) => apply.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+
+        apply.Click += async (_, _) =>
+        {
+            var selected = Selected();
+            if (selected == null) return;
+            apply.IsEnabled = false;
+            try
+            {
+                var profiles = _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit);
+                var selectedInfo = profiles.FirstOrDefault(p => string.Equals(p.Profile.Name, selected.Name, StringComparison.OrdinalIgnoreCase));
+                var changedMonitoringSettings = _profileManager.FindProfile(_profileManager.ActiveProfileName) is { } active
+                    && (active.CpuMetricsEnabled != selected.CpuMetricsEnabled
+                        || active.GpuMetricsEnabled != selected.GpuMetricsEnabled
+                        || active.NetworkMetricsEnabled != selected.NetworkMetricsEnabled
+                        || active.StorageMetricsEnabled != selected.StorageMetricsEnabled);
+                if (changedMonitoringSettings)
+                {
+                    var response = System.Windows.MessageBox.Show(
+                        _language == "pl-PL"
+                            ? "Ta zmiana profilu wymaga przełączenia monitorowania. Zakończyć pracę monitoringu, uruchomić go ponownie i potwierdzić działanie bezpośrednim pomiarem?"
+                            : "This profile changes the monitoring mode. Stop monitoring, start it again, and verify the change with a direct measurement?",
+                        "BridaTec",
+                        System.Windows.MessageBoxButton.YesNo,
+                        System.Windows.MessageBoxImage.Question);
+                    if (response != System.Windows.MessageBoxResult.Yes) return;
+                    BringToFront();
+                    await EnsureStopped(true);
+                    _monitoringProcess = null;
+                    _pipeToken.Cancel();
+                    _profileManager.ApplyProfile(selected);
+                    LoadSettings();
+                    _hardwareMonitor.ConfigureSensors(_settings);
+                    UpdateSensorList();
+                    LoadAllSecurityDefaults();
+                    UpdateSecurityList();
+                    try { await RunMonitoringCommandAsync("stop"); } catch { }
+                    await Task.Delay(700);
+                    MonitorEnabled = await StartMonitoringAndVerifyAsync();
+                    StartPipeListeners();
+                    try { _ = RunMonitoringCommandAsync("heartbeat"); _ = RunMonitoringCommandAsync("sync"); } catch { }
+                    RenderDashboard();
+                    UpdateUI();
+                    _ = VerifyAndRepairIntakeVisibilityAsync();
+                    Refresh(selected.Name);
+                    return;
+                }
+                _profileManager.ApplyProfile(selected);
+                LoadSettings();
+                _hardwareMonitor.ConfigureSensors(_settings);
+                UpdateSensorList();
+                LoadAllSecurityDefaults();
+                UpdateSecurityList();
+                RenderPages();
+                _cpuHasData = _totalCores.HasValue || GetSensorValue("Производительность процессоров (%)").HasValue || GetSensorValue("Общая загрузка ЦП") != null;
+                _ramHasData = GetSensorValue("Использование памяти") != null || _hardwareMonitor.GetMemoryUsagePercent() is > 0;
+                _gpuHasData = GetGpuSensorValue("GPU Total (%)") != null;
+                ApplyMetricPreferences();
+                RedrawCharts();
+                if (TrySaveSettings(out var trayWarning))
+                    SetTransientStatus(_language == "pl-PL" ? "Aktywny profil: " + selected.Name : "Active profile: " + selected.Name);
+                else
+                    SetPersistentStatus(trayWarning ?? (_language == "pl-PL" ? "Nie udało się zapisać ustawień." : "Unable to save settings."));
+                Refresh(selected.Name);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally { apply.IsEnabled = true; }
+        };
+
+        create.Click += (_, _) =>
+        {
+            try
+            {
+                BringToFront();
+                var profile = _profileManager.CaptureCurrentSettings(_settings);
+                profile.CpuMetricsEnabled = _metricPrefs.Cpu;
+                profile.GpuMetricsEnabled = _metricPrefs.Gpu;
+                profile.NetworkMetricsEnabled = _metricPrefs.Network;
+                profile.StorageMetricsEnabled = _metricPrefs.Storage;
+                foreach (var page in _pages.Where(p => p.Group == _currentGroup && p.Stats.Any()))
+                {
+                    var set = new HashSet<string>(profile.HiddenStats) { page.MetricName };
+                    if (page.Stats.Any(s => _enabledStats.Contains(s.Name))) set.Remove(page.MetricName); else set.Add(page.MetricName);
+                    profile.HiddenStats = set.ToList();
+                }
+                foreach (var stat in _stats)
+                {
+                    var set = new HashSet<string>(profile.HiddenStats);
+                    if (_enabledStats.Contains(stat.Name)) set.Remove(stat.Name); else set.Add(stat.Name);
+                    profile.HiddenStats = set.ToList();
+                }
+                string oldKey = _metricKeys[_selectedMetric];
+                _metricKeys[_selectedMetric] = profile.Name;
+                foreach (var stat in _stats)
+                {
+                    var set = new HashSet<string>(profile.MetricAssignments);
+                    if (_enabledStats.Contains(stat.Name)) set.Add(stat.Name); else set.Remove(stat.Name);
+                    profile.MetricAssignments = set.ToList();
+                }
+                _metricKeys[_selectedMetric] = oldKey;
+                var collidingName = profile.Name;
+                int suffix = 2;
+                while (_profileManager.FindProfile(collidingName) != null)
+                    collidingName = profile.Name + " " + suffix++;
+                profile.Name = collidingName;
+                _profileManager.SaveProfile(profile, allowOverwrite: false);
+                Refresh(profile.Name);
+            }
+            catch (InvalidOperationException) { System.Windows.MessageBox.Show(_language == "pl-PL" ? "Profil o tej nazwie już istnieje." : "A profile with that name already exists.", "BridaTec", MessageBoxButton.OK, MessageBoxImage.Warning); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
+        };
+
+        edit.Click += (_, _) =>
+        {
+            var selected = Selected(); if (selected == null) return;
+            try { ShowCustomThemeEditor(); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
+        };
+
+        duplicate.Click += (_, _) =>
+        {
+            var selected = Selected(); if (selected == null) return;
+            var name = ShowInputBox(
+                _language == "pl-PL" ? "Duplikuj profil" : "Duplicate profile",
+                _language == "pl-PL" ? "Nazwa kopii profilu:" : "Profile copy name:",
+                selected.Name + (_language == "pl-PL" ? " - kopia" : " - copy"));
+            if (name == null) return;
+            try { _profileManager.DuplicateProfile(selected.Name, name); Refresh(name.Trim()); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
+        };
+
+        rename.Click += (_, _) =>
+        {
+            var selected = Selected(); if (selected == null) return;
+            var name = ShowInputBox(
+                _language == "pl-PL" ? "Zmień nazwę" : "Rename",
+                _language == "pl-PL" ? "Nowa nazwa profilu:" : "New profile name:",
+                selected.Name);
+            if (name == null) return;
+            try
+            {
+                _profileManager.RenameProfile(selected.Name, name);
+                if (string.Equals(_settings.Theme, "Custom:" + selected.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    _settings.Theme = "Custom:" + name.Trim();
+                    _ = TrySaveSettings(out _);
+                    ApplyTheme(_settings.Theme);
+                }
+                Refresh(name.Trim());
+            }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
+        };
+
+        delete.Click += (_, _) =>
+        {
+            var selected = Selected(); if (selected == null) return;
+            if (System.Windows.MessageBox.Show(_language == "pl-PL" ? "Usunąć wybrany profil?" : "Delete selected profile?", "BridaTec", MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK) return;
+            try { _profileManager.DeleteProfile(selected.Name); Refresh(); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
+        };
+
+        Refresh();
+        window.Content = root;
+        window.ShowDialog();
+    }
+
+    void ShowCustomThemeEditor()
+    {
+        var previousTag = _currentThemeTag;
+        var previousPalette = _currentThemePalette.Clone();
+        var working = _currentThemePalette.Clone();
+        bool saved = false;
+        bool polish = _language == "pl-PL";
+
+        var window = CreateToolWindow(polish ? "Własny motyw" : "Custom theme", 760, 820);
+        window.MinWidth = 700;
+        window.MinHeight = 660;
+
+        var root = new Grid { Margin = new Thickness(22) };
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        root.RowDefinitions.Add(new RowDefinition());
+        root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+        var header = new Grid();
+        header.ColumnDefinitions.Add(new ColumnDefinition());
+        header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        var titles = new StackPanel();
+        titles.Children.Add(new TextBlock
+        {
+            Text = polish ? "Własny motyw BridaTec" : "Custom BridaTec theme",
+            FontSize = 24,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = ThemeBrush("TextPrimary")
+        });
+        titles.Children.Add(new TextBlock
+        {
+            Text = polish ? "Zmień paletę na żywo, nadaj jej nazwę i zapisz ją na stałe." : "Edit the palette live, give it a name, and save it permanently.",
+            FontSize = 12,
+            Foreground = ThemeBrush("TextSecondary"),
+            Margin = new Thickness(0, 4, 0, 0)
+        });
+        header.Children.Add(titles);
+        var close = MakePopupCloseButton();
+        close.Click += (_, _) => window.Close();
+        Grid.SetColumn(close, 1);
+        header.Children.Add(close);
+        root.Children.Add(header);
+
+        var nameRow = new Grid { Margin = new Thickness(0, 18, 0, 14) };
+        nameRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(160) });
+        nameRow.ColumnDefinitions.Add(new ColumnDefinition());
+        nameRow.Children.Add(new TextBlock
+        {
+            Text = polish ? "NAZWA MOTYWU" : "THEME NAME",
+            FontSize = 11,
+            FontWeight = FontWeights.SemiBold,
+            Foreground = ThemeBrush("Accent"),
+            VerticalAlignment = System.Windows.VerticalAlignment.Center
+        });
+        TextBox nameBox = new()
+        {
+            Text = previousTag.StartsWith("Custom:", StringComparison.OrdinalIgnoreCase) ? previousTag.Substring(7) : "My Theme",
+            Height = 36,
+            Padding = new Thickness(10, 7, 10, 7),
+            Foreground = ThemeBrush("TextPrimary"),
+            Background = ThemeBrush("InputBackground"),
+            BorderBrush = ThemeBrush("BorderStrong"),
+            BorderThickness = new Thickness(1)
+        };
+        Grid.SetColumn(nameBox, 1);
+        nameRow.Children.Add(nameBox);
+        Grid.SetRow(nameRow, 1);
+        root.Children.Add(nameRow);
+
+        var list = new StackPanel();
+        var scroll = new ScrollViewer
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
+            Content = list
+        };
+        Grid.SetRow(scroll, 2);
+        root.Children.Add(scroll);
+
+        foreach (var field in new[]
+        {
+            (polish ? "Akcent" : "Accent", (Func<string>)(() => working.Accent), (Action<string>)(v => working.Accent = v)),
+            (polish ? "Akcent dodatkowy" : "Secondary accent", (Func<string>)(() => working.AccentSecondary), (Action<string>)(v => working.AccentSecondary = v)),
+            (polish ? "Akcent jasny" : "Accent highlight", (Func<string>)(() => working.AccentHighlight), (Action<string>)(v => working.AccentHighlight = v)),
+            (polish ? "Akcent ciemny" : "Dark accent", (Func<string>)(() => working.AccentDark), (Action<string>)(v => working.AccentDark = v)),
+            (polish ? "Tło główne" : "Main background", (Func<string>)(() => working.Background), (Action<string>)(v => working.Background = v)),
+            (polish ? "Tło paska bocznego" : "Sidebar background", (Func<string>)(() => working.Sidebar), (Action<string>)(v => working.Sidebar = v)),
+            (polish ? "Karty / panele" : "Cards / panels", (Func<string>)(() => working.CardBackground), (Action<string>)(v => working.CardBackground = v)),
+            (polish ? "Karty drugorzędne" : "Secondary cards", (Func<string>)(() => working.CardBackgroundAlt), (Action<string>)(v => working.CardBackgroundAlt = v)),
+            (polish ? "Okna wyskakujące" : "Popup background", (Func<string>)(() => working.PopupBackground), (Action<string>)(v => working.PopupBackground = v)),
+            (polish ? "Pola wejściowe" : "Input background", (Func<string>)(() => working.InputBackground), (Action<string>)(v => working.InputBackground = v)),
+            (polish ? "Obramowanie" : "Border", (Func<string>)(() => working.Border), (Action<string>)(v => working.Border = v)),
+            (polish ? "Mocne obramowanie" : "Strong border", (Func<string>)(() => working.BorderStrong), (Action<string>)(v => working.BorderStrong = v)),
+            (polish ? "Najechanie" : "Hover", (Func<string>)(() => working.Hover), (Action<string>)(v => working.Hover = v)),
+            (polish ? "Wciśnięcie" : "Pressed", (Func<string>)(() => working.Pressed), (Action<string>)(v => working.Pressed = v)),
+            (polish ? "Zaznaczenie" : "Selected", (Func<string>)(() => working.Selected), (Action<string>)(v => working.Selected = v)),
+            (polish ? "Tekst główny" : "Primary text", (Func<string>)(() => working.TextPrimary), (Action<string>)(v => working.TextPrimary = v)),
+            (polish ? "Tekst dodatkowy" : "Secondary text", (Func<string>)(() => working.TextSecondary), (Action<string>)(v => working.TextSecondary = v)),
+            (polish ? "Tekst wyciszony" : "Muted text", (Func<string>)(() => working.TextMuted), (Action<string>)(v => working.TextMuted = v)),
+            (polish ? "Pasek przewijania" : "Scrollbar track", (Func<string>)(() => working.ScrollbarTrack), (Action<string>)(v => working.ScrollbarTrack = v)),
+            (polish ? "Ostrzeżenie" : "Warning", (Func<string>)(() => working.Warning), (Action<string>)(v => working.Warning = v)),
+            (polish ? "Błąd / krytyczny" : "Danger", (Func<string>)(() => working.Danger), (Action<string>)(v => working.Danger = v)),
+            (polish ? "Sukces" : "Success", (Func<string>)(() => working.Success), (Action<string>)(v => working.Success = v)),
+            (polish ? "Wykres CPU" : "CPU graph", (Func<string>)(() => working.GraphCpu), (Action<string>)(v => working.GraphCpu = v)),
+            (polish ? "Wykres GPU" : "GPU graph", (Func<string>)(() => working.GraphGpu), (Action<string>)(v => working.GraphGpu = v)),
+            (polish ? "Wykres RAM" : "RAM graph", (Func<string>)(() => working.GraphRam), (Action<string>)(v => working.GraphRam = v)),
+            (polish ? "Wykres sieci" : "Network graph", (Func<string>)(() => working.GraphNetwork), (Action<string>)(v => working.GraphNetwork = v)),
+            (polish ? "Wykres dysku" : "Storage graph", (Func<string>)(() => working.GraphStorage), (Action<string>)(v => working.GraphStorage = v))
+        })
+        {
+            var rowGrid = new Grid { Margin = new Thickness(0, 0, 8, 9) };
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(190) });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(110) });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(42) });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition());
+
+            rowGrid.Children.Add(new TextBlock { Text = field.Item1, Foreground = ThemeBrush("TextSecondary"), VerticalAlignment = System.Windows.VerticalAlignment.Center, FontSize = 12 });
+
+            TextBox box = new()
+            {
+                Text = field.Item2(),
+                Height = 34,
+                Padding = new Thickness(9, 6, 9, 6),
+                Foreground = ThemeBrush("TextPrimary"),
+                Background = ThemeBrush("InputBackground"),
+                BorderBrush = ThemeBrush("BorderStrong"),
+                BorderThickness = new Thickness(1)
+            };
+            Grid.SetColumn(box, 1);
+            rowGrid.Children.Add(box);
+
+            var swatch = new Border
+            {
+                Width = 26,
+                Height = 26,
+                CornerRadius = new CornerRadius(5),
+                BorderBrush = ThemeBrush("BorderStrong"),
+                BorderThickness = new Thickness(1),
+                VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Center
+            };
+            Grid.SetColumn(swatch, 2);
+            rowGrid.Children.Add(swatch);
+
+            var pick = MakeToolButton(polish ? "Edytuj" : "Edit");
+            pick.MinWidth = 62;
+            pick.Margin = new Thickness(5, 0, 0, 0);
+            Grid.SetColumn(pick, 3);
+            rowGrid.Children.Add(pick);
+
+            void ReadFromInput(bool showErrors)
+            {
+                try
+                {
+                    field.Item3(NormaliseThemeColour(box.Text));
+                    swatch.Background = new SolidColorBrush(ParseThemeBrush(field.Item2()).Color);
+                }
+                catch
+                {
+                    if (showErrors)
+                    {
+                        System.Windows.MessageBox.Show(
+                            polish ? "Użyj wartości HEX w formacie #RRGGBB albo #AARRGGBB." : "Use a HEX value in #RRGGBB or #AARRGGBB format.",
+                            "BridaTec",
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Warning);
+                    }
+                }
+            }
+
+            ReadFromInput(false);
+            box.TextChanged += (_, _) => ReadFromInput(false);
+            pick.Click += (_, _) =>
+            {
+                var picked = ShowThemeColourPicker(field.Item1, field.Item2());
+                if (picked == null) return;
+                box.Text = NormaliseThemeColour(picked);
+                ReadFromInput(true);
+            };
+
+            list.Children.Add(rowGrid);
+        }
+
+        var bottom = new Grid { Margin = new Thickness(0, 14, 0, 0) };
+        bottom.ColumnDefinitions.Add(new ColumnDefinition());
+        bottom.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        var note = new TextBlock
+        {
+            Text = polish ? "Zmiany są podglądane na żywo. Anuluj przywróci poprzedni motyw." : "Changes preview live. Cancel restores your previous theme.",
+            FontSize = 11,
+            Foreground = ThemeBrush("TextMuted"),
+            VerticalAlignment = System.Windows.VerticalAlignment.Center
+        };
+        bottom.Children.Add(note);
+        var buttons = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+        var cancel = MakeToolButton(polish ? "Anuluj" : "Cancel");
+        var save = MakeToolButton(polish ? "Zapisz motyw" : "Save theme");
+        save.BorderBrush = ThemeBrush("Accent");
+        buttons.Children.Add(cancel);
+        buttons.Children.Add(save);
+        Grid.SetColumn(buttons, 1);
+        bottom.Children.Add(buttons);
+        Grid.SetRow(bottom, 3);
+        root.Children.Add(bottom);
+
+        cancel.Click += (_, _) =>
+        {
+            _currentThemeTag = previousTag;
+            _currentThemePalette = previousPalette.Clone();
+            ApplyTheme(previousTag);
+            ApplyTheme(previousTag);
+            window.Close();
+        };
+        save.Click += (_, _) =>
+        {
+            try
+            {
+                string name = BridaTecProfileManager.CleanProfileName(nameBox.Text);
+                working.Name = name;
+                _settings.CustomThemes ??= new List<CustomThemeDefinition>();
+                foreach (var old in _settings.CustomThemes.Where(t => string.Equals(t.Name, previousPalette.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)).ToList())
+                    _settings.CustomThemes.Remove(old);
+                _settings.CustomThemes.Add(working.ToDefinition());
+                _settings.Theme = "Custom:" + name;
+                _currentThemeTag = _settings.Theme;
+                _currentThemePalette = working.Clone();
+                bool saveErrorReported = false;
+                try { _profileManager.SaveCustomThemes(_settings.CustomThemes); }
+                catch (Exception ex)
+                {
+                    saveErrorReported = true;
+                    SetPersistentStatus(ex.Message);
+                }
+                ApplyTheme(_settings.Theme);
+                if (!saveErrorReported) SetTransientStatus(_language == "pl-PL" ? "Zapisano motyw: " + name : "Saved theme: " + name);
+                saved = true;
+                window.Close();
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        };
+        window.Closed += (_, _) => { if (!saved) { _currentThemeTag = previousTag; _currentThemePalette = previousPalette.Clone(); ApplyTheme(previousTag); } };
+        window.Content = root;
+        nameBox.SelectAll();
+        window.ShowDialog();
+    }
+
+    string? ShowThemeColourPicker(string title, string initial)
+    {
+        if (!TryParseThemeColour(initial, out var color, out var hex))
+        {
+            color = Colors.White;
+            hex = "#FFFFFF";
+        }
+
+        bool polish = _language == "pl-PL";
+        var window = CreateToolWindow(title, 470, 470);
+        window.ResizeMode = ResizeMode.NoResize;
+        var panel = new StackPanel { Margin = new Thickness(22) };
+        var preview = new Border
+        {
+            Height = 74,
+            CornerRadius = new CornerRadius(9),
+            BorderThickness = new Thickness(1),
+            BorderBrush = ThemeBrush("BorderStrong"),
+            Background = new SolidColorBrush(color),
+            Margin = new Thickness(0, 0, 0, 16)
+        };
+        panel.Children.Add(preview);
+
+        var hexRow = new Grid { Margin = new Thickness(0, 0, 0, 12) };
+        hexRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(80) });
+        hexRow.ColumnDefinitions.Add(new ColumnDefinition());
+        hexRow.Children.Add(new TextBlock { Text = "HEX", Foreground = ThemeBrush("TextSecondary"), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+        TextBox hexBox = new()
+        {
+            Text = hex,
+            Height = 34,
+            Padding = new Thickness(9, 6, 9, 6),
+            Background = ThemeBrush("InputBackground"),
+            Foreground = ThemeBrush("TextPrimary"),
+            BorderBrush = ThemeBrush("BorderStrong")
+        };
+        Grid.SetColumn(hexBox, 1);
+        hexRow.Children.Add(hexBox);
+        panel.Children.Add(hexRow);
+
+        bool updating = false;
+        List<(Slider Slider, TextBlock Value)> sliders = new();
+        Slider MakeSlider(string name, byte value)
+        {
+            var grid = new Grid { Margin = new Thickness(0, 0, 0, 14) };
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(70) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition());
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(48) });
+            grid.Children.Add(new TextBlock { Text = name, Foreground = ThemeBrush("TextSecondary"), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+            var slider = new Slider { Minimum = 0, Maximum = 255, Value = value, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            Grid.SetColumn(slider, 1);
+            grid.Children.Add(slider);
+            var number = new TextBlock { Text = value.ToString(System.Globalization.CultureInfo.InvariantCulture), Foreground = ThemeBrush("TextSecondary"), TextAlignment = System.Windows.TextAlignment.Right, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            Grid.SetColumn(number, 2);
+            grid.Children.Add(number);
+            sliders.Add((slider, number));
+            panel.Children.Add(grid);
+            return slider;
+        }
+
+        var red = MakeSlider("R", color.R);
+        var green = MakeSlider("G", color.G);
+        var blue = MakeSlider("B", color.B);
+
+        void SyncFromColor(Color next)
+        {
+            if (updating) return;
+            updating = true;
+            red.Value = next.R;
+            green.Value = next.G;
+            blue.Value = next.B;
+            hexBox.Text = $"#{next.R:X2}{next.G:X2}{next.B:X2}";
+            preview.Background = new SolidColorBrush(next);
+            foreach (var pair in sliders)
+                pair.Value.Text = ((int)pair.Slider.Value).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            updating = false;
+        }
+
+        void SyncFromSliders(object? sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (updating) return;
+            SyncFromColor(Color.FromRgb((byte)red.Value, (byte)green.Value, (byte)blue.Value));
+        }
+
+        void SyncFromHex(object? sender, TextChangedEventArgs e)
+        {
+            if (updating) return;
+            if (TryParseThemeColour(hexBox.Text, out var next, out var normalised))
+            {
+                SyncFromColor(next);
+                if (!string.Equals(hexBox.Text, normalised, StringComparison.OrdinalIgnoreCase))
+                {
+                    updating = true;
+                    hexBox.Text = normalised;
+                    updating = false;
+                }
+            }
+        }
+
+        red.ValueChanged += SyncFromSliders;
+        green.ValueChanged += SyncFromSliders;
+        blue.ValueChanged += SyncFromSliders;
+        hexBox.TextChanged += SyncFromHex;
+
+        var buttons = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right, Margin = new Thickness(0, 20, 0, 0) };
+        var cancel = MakeToolButton(polish ? "Anuluj" : "Cancel");
+        var use = MakeToolButton(polish ? "Użyj koloru" : "Use colour");
+        use.BorderBrush = ThemeBrush("Accent");
+        string? result = null;
+        cancel.Click += (_, _) => window.Close();
+        use.Click += (_, _) =>
+        {
+            if (TryParseThemeColour(hexBox.Text, out _, out var normalised))
+            {
+                result = normalised;
+                window.Close();
+            }
+        };
+        buttons.Children.Add(cancel);
+        buttons.Children.Add(use);
+        panel.Children.Add(buttons);
+
+        window.Content = panel;
+        window.ShowDialog();
+        return result;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Windows.Wdk.Graphics.Direct3D;
+
+[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.333+1404ffd3a1.RR")]
+internal struct D3DKMT_SEGMENTSIZEINFO
+{
+	internal ulong DedicatedVideoMemorySize;
+
+	internal ulong DedicatedSystemMemorySize;
+
+	internal ulong SharedSystemMemorySize;
+}

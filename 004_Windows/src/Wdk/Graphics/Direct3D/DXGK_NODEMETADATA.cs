@@ -1,0 +1,19 @@
+using System.Runtime.InteropServices;
+using Windows.Win32.Foundation;
+
+namespace Windows.Wdk.Graphics.Direct3D;
+
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.333+1404ffd3a1.RR")]
+internal partial struct DXGK_NODEMETADATA
+{
+	internal DXGK_ENGINE_TYPE EngineType;
+
+	internal __char_32 FriendlyName;
+
+	internal DXGK_NODEMETADATA_FLAGS Flags;
+
+	internal BOOLEAN GpuMmuSupported;
+
+	internal BOOLEAN IoMmuSupported;
+}
