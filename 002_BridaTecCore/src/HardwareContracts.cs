@@ -29,6 +29,7 @@ public static class HardwareServiceProtocol
     public const string GetSnapshotCommand = "GET_SNAPSHOT";
     public const string PingCommand = "PING";
     public const string PongResponse = "PONG";
+    public const string NoSnapshotResponse = "NO_SNAPSHOT";
 }
 
 public sealed record SensorReading(

@@ -1,0 +1,84 @@
+using BridaTec.App;
+using BridaTec.Core;
+using BridaTec.Sensors;
+
+namespace BridaTec.Tests;
+
+public class SensorsTests
+{
+    [Fact]
+    public void EachProfileHasItsIntervals()
+    {
+        Assert.Equal(
+            new MonitoringProfileOptions(MonitoringProfile.Basic, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2)),
+            MonitoringProfileOptions.For(MonitoringProfile.Basic));
+        Assert.Equal(
+            new MonitoringProfileOptions(MonitoringProfile.Gaming, TimeSpan.FromMilliseconds(500), TimeSpan.FromMilliseconds(500)),
+            MonitoringProfileOptions.For(MonitoringProfile.Gaming));
+        Assert.Equal(
+            new MonitoringProfileOptions(MonitoringProfile.Minimal, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(5)),
+            MonitoringProfileOptions.For(MonitoringProfile.Minimal));
+    }
+
+    [Fact]
+    public void ProviderCapturesOnlyWhileOpen()
+    {
+        var provider = new LibreHardwareMonitorProvider();
+        Assert.Throws<InvalidOperationException>(() => provider.Capture());
+
+        provider.Open();
+        var snapshot = provider.Capture();
+        Assert.Contains(snapshot.Readings, r => r.HardwareType == "Memory" && r.SensorType == "Load");
+        Assert.True(snapshot.WorkingSetBytes > 0);
+
+        provider.Dispose();
+        Assert.Throws<ObjectDisposedException>(() => provider.Capture());
+    }
+
+    [Fact]
+    public async Task MonitorYieldsSnapshotsUntilCancelled()
+    {
+        using var provider = new LibreHardwareMonitorProvider();
+        using var cancellation = new CancellationTokenSource();
+        var snapshots = new List<SensorSnapshot>();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(async () =>
+        {
+            await foreach (var snapshot in new SensorMonitor(provider).WatchAsync(
+                MonitoringProfileOptions.For(MonitoringProfile.Gaming), cancellation.Token))
+            {
+                snapshots.Add(snapshot);
+                if (snapshots.Count == 2) cancellation.Cancel();
+            }
+        });
+
+        Assert.Equal(2, snapshots.Count);
+        Assert.True(snapshots[1].CapturedAt > snapshots[0].CapturedAt);
+    }
+
+    [Fact]
+    public async Task ServiceAnswersTheAppsClient()
+    {
+        using var provider = new LibreHardwareMonitorProvider();
+        using var cancellation = new CancellationTokenSource();
+        var service = new HardwareService(new SensorMonitor(provider)).RunAsync(MonitoringProfile.Basic, cancellation.Token);
+        await using var client = new HardwareServiceClient();
+
+        Assert.True(await client.PingAsync());
+        Assert.Null(await client.GetSnapshotAsync());
+
+        SensorSnapshot? snapshot = null;
+        for (var attempt = 0; snapshot is null && attempt < 50; attempt++)
+        {
+            await Task.Delay(100);
+            snapshot = await client.GetSnapshotAsync();
+        }
+
+        var cpuLoad = Assert.Single(snapshot!.Readings, r => r.HardwareType == "Cpu" && r.Name == "CPU Total");
+        Assert.Equal("Load", cpuLoad.SensorType);
+        Assert.InRange(cpuLoad.Value, 0, 100);
+
+        cancellation.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
+    }
+}
