@@ -147,6 +147,10 @@ public partial class MainWindow : Window
     }
     private sealed partial class an
     {
+        public MainWindow mt = null!;
+        public StackPanel stack = null!;
+        public Button clear = null!;
+        public bool polish;
         internal void Render()
         {
             stack.Children.Clear();

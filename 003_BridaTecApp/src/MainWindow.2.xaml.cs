@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using BridaTec.Core;
-using CoreApp = BridaTec.Core.App;
-using CorePoint = BridaTec.Core.Point;
 
 namespace BridaTec.App;
 

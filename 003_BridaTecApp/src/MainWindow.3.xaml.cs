@@ -94,38 +94,8 @@ public partial class MainWindow
 
         StackPanel stack = new();
 
-        void Render()
-        {
-            stack.Children.Clear();
-
-            if (_notifications.Count == 0)
-            {
-                stack.Children.Add(new Border
-                {
-                    Padding = new Thickness(15),
-                    Margin = new Thickness(0, 0, 0, 12),
-                    Background = ThemeBrush("SurfaceElevated"),
-                    BorderBrush = ThemeBrush("SurfaceOutline"),
-                    BorderThickness = new Thickness(0.8),
-                    CornerRadius = new CornerRadius(10),
-                    Child = new TextBlock
-                    {
-                        Text = polish ? "Brak powiadomień." : "No notifications.",
-                        Foreground = ThemeBrush("TextSecondary"),
-                        FontSize = 13,
-                        FontWeight = FontWeights.SemiBold,
-                        HorizontalAlignment = System.Windows.HorizontalAlignment.Center
-                    }
-                });
-
-                return;
-            }
-
-            foreach (AppNotification item in _notifications)
-            {
-                stack.Children.Add(NotificationRow(item, polish));
-            }
-        }
+        var center = new an { mt = this, stack = stack, clear = clear, polish = polish };
+        void Render() => center.Render();
 
         clear.Click += (_, _) =>
         {
@@ -212,8 +182,8 @@ public partial class MainWindow
                 return;
             }
 
-            EnsureProfile(root, "Balanced", 1.0, 1.5, true, 85, 85, 90);
-            EnsureProfile(root, "Performance", 0.5, 0.75, true, 90, 90, 92);
+            WriteMonitoringValues(root, "Balanced", 1.0, 1.5, true, 85, 85, 90);
+            WriteMonitoringValues(root, "Performance", 0.5, 0.75, true, 90, 90, 92);
         }
         catch
         {
@@ -680,40 +650,41 @@ public partial class MainWindow
         bool alerts = ReadSettingBool(key, "HardwareAlerts", true);
 
         string description = GetProfileDescription(name);
+        var editor = new ProfileEditorState { window = window, panel = panel, owner = this };
 
-        TextBox descriptionBox = AddProfileField(
+        TextBox descriptionBox = editor.AddTextField(
             _language == "pl-PL" ? "Opis" : "Description",
             description);
 
-        Slider monitorSlider = AddProfileSlider(
+        Slider monitorSlider = editor.AddSlider(
             _language == "pl-PL" ? "Interwał monitorowania" : "Monitoring interval",
             0.5,
             5.0,
             interval,
             " s");
 
-        Slider refreshSlider = AddProfileSlider(
+        Slider refreshSlider = editor.AddSlider(
             _language == "pl-PL" ? "Odświeżanie procesów" : "Process refresh",
             0.5,
             5.0,
             refresh,
             " s");
 
-        Slider cpuSlider = AddProfileSlider(
+        Slider cpuSlider = editor.AddSlider(
             _language == "pl-PL" ? "Alert temperatury CPU" : "CPU temperature alert",
             60,
             100,
             cpu,
             "°C");
 
-        Slider gpuSlider = AddProfileSlider(
+        Slider gpuSlider = editor.AddSlider(
             _language == "pl-PL" ? "Alert temperatury GPU" : "GPU temperature alert",
             60,
             100,
             gpu,
             "°C");
 
-        Slider ramSlider = AddProfileSlider(
+        Slider ramSlider = editor.AddSlider(
             _language == "pl-PL" ? "Alert użycia RAM" : "RAM usage alert",
             50,
             100,
@@ -768,7 +739,7 @@ public partial class MainWindow
 
         save.Click += (_, _) =>
         {
-            string? newName = ValidateProfileName(descriptionBox.Text, name);
+            string? newName = name;
 
             if (newName == null)
             {
@@ -806,11 +777,6 @@ public partial class MainWindow
             }
 
             RefreshActiveProfileDisplay();
-
-            if (string.Equals(_activeProfile, newName, StringComparison.OrdinalIgnoreCase))
-            {
-                ApplyProfile(newName);
-            }
 
             saved = true;
             window.Close();

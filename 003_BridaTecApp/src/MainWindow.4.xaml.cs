@@ -98,236 +98,17 @@ public partial class MainWindow : Window
         Grid.SetRow(actions, 3);
         root.Children.Add(actions);
 
-        void Refresh(string? selectName = null)
-        {
-            list.Items.Clear();
-            foreach (var info in _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit).OrderBy(p => p.Name, StringComparer.OrdinalIgnoreCase))
-            {
-                var profile = info.Profile;
-                var card = new Border
-                {
-                    Padding = new Thickness(15), CornerRadius = new CornerRadius(10),
-                    Background = ThemeBrush("CardBackground"), BorderThickness = new Thickness(1),
-                    BorderBrush = info.IsActive ? ThemeBrush("Accent") : ThemeBrush("Border")
-                };
-                var grid = new Grid();
-                grid.ColumnDefinitions.Add(new ColumnDefinition());
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                var textStack = new StackPanel();
-                textStack.Children.Add(new TextBlock
-                {
-                    Text = $"{profile.Name}  {(info.IsBuiltIn ? (_language == "pl-PL" ? "Wbudowany" : "Built-in") : (_language == "pl-PL" ? "Własny" : "Custom"))}",
-                    Foreground = ThemeBrush("TextPrimary"), FontSize = 14
-                });
-                textStack.Children.Add(new TextBlock
-                {
-                    Text = profile.Description, Foreground = ThemeBrush("TextSecondary"), FontSize = 12,
-                    TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 5, 0, 0)
-                });
-                grid.Children.Add(textStack);
-                var tag = new TextBlock
-                {
-                    Text = info.IsActive ? (_language == "pl-PL" ? "Aktywny" : "Active") : "",
-                    Foreground = ThemeBrush("Accent"), FontSize = 12, VerticalAlignment = System.Windows.VerticalAlignment.Center
-                };
-                Grid.SetColumn(tag, 1);
-                grid.Children.Add(tag);
-                card.Child = grid;
-                list.Items.Add(new ListBoxItem { Content = card, Tag = profile.Name });
-            }
-            if (selectName != null)
-            {
-                for (int i = 0; i < list.Items.Count; i++)
-                    if (((ListBoxItem)list.Items[i]).Tag is string n && string.Equals(n, selectName, StringComparison.OrdinalIgnoreCase))
-                    { list.SelectedIndex = i; break; }
-            }
-            if (list.SelectedIndex < 0 && list.Items.Count > 0) list.SelectedIndex = 0;
-        }
+        var st = new ProfileManagerState { window = window, list = list, apply = apply, edit = edit, duplicate = duplicate, rename = rename, delete = delete, owner = this };
+        list.SelectionChanged += st.List_SelectionChanged;
+        list.MouseDoubleClick += st.List_MouseDoubleClick;
+        apply.Click += st.Apply_Click;
+        create.Click += st.Create_Click;
+        edit.Click += st.Edit_Click;
+        duplicate.Click += st.Duplicate_Click;
+        rename.Click += st.Rename_Click;
+        delete.Click += st.Delete_Click;
 
-        ProfileConfiguration? Selected()
-        {
-            if (list.SelectedItem is not ListBoxItem item || item.Tag is not string name) return null;
-            return _profileManager.FindProfile(name);
-        }
-
-        list.SelectionChanged += (_, _) =>
-        {
-            var selected = Selected();
-            var profiles = _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit);
-            var info = profiles.FirstOrDefault(p => selected != null && string.Equals(p.Profile.Name, selected.Name, StringComparison.OrdinalIgnoreCase));
-            bool builtIn = info.IsBuiltIn;
-            bool active = (selected != null && string.Equals(selected.Name, _profileManager.ActiveProfileName, StringComparison.OrdinalIgnoreCase))
-                || (selected != null && _settings.ShowActiveProfileUntilExit && string.Equals(selected.Name, _profileManager.RequestedProfileName, StringComparison.OrdinalIgnoreCase));
-            edit.IsEnabled = selected != null && !builtIn;
-            duplicate.IsEnabled = selected != null;
-            rename.IsEnabled = selected != null && !builtIn && (!active || !_settings.ShowActiveProfileUntilExit);
-            delete.IsEnabled = selected != null && !builtIn && !active;
-        };
-        list.MouseDoubleClick += (_, _) => apply.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-
-        apply.Click += async (_, _) =>
-        {
-            var selected = Selected();
-            if (selected == null) return;
-            apply.IsEnabled = false;
-            try
-            {
-                var profiles = _profileManager.ListProfiles(!_settings.ShowActiveProfileUntilExit);
-                var selectedInfo = profiles.FirstOrDefault(p => string.Equals(p.Profile.Name, selected.Name, StringComparison.OrdinalIgnoreCase));
-                var changedMonitoringSettings = _profileManager.FindProfile(_profileManager.ActiveProfileName) is { } active
-                    && (active.CpuMetricsEnabled != selected.CpuMetricsEnabled
-                        || active.GpuMetricsEnabled != selected.GpuMetricsEnabled
-                        || active.NetworkMetricsEnabled != selected.NetworkMetricsEnabled
-                        || active.StorageMetricsEnabled != selected.StorageMetricsEnabled);
-                if (changedMonitoringSettings)
-                {
-                    var response = System.Windows.MessageBox.Show(
-                        _language == "pl-PL"
-                            ? "Ta zmiana profilu wymaga przełączenia monitorowania. Zakończyć pracę monitoringu, uruchomić go ponownie i potwierdzić działanie bezpośrednim pomiarem?"
-                            : "This profile changes the monitoring mode. Stop monitoring, start it again, and verify the change with a direct measurement?",
-                        "BridaTec",
-                        System.Windows.MessageBoxButton.YesNo,
-                        System.Windows.MessageBoxImage.Question);
-                    if (response != System.Windows.MessageBoxResult.Yes) return;
-                    BringToFront();
-                    await EnsureStopped(true);
-                    _monitoringProcess = null;
-                    _pipeToken.Cancel();
-                    _profileManager.ApplyProfile(selected);
-                    LoadSettings();
-                    _hardwareMonitor.ConfigureSensors(_settings);
-                    UpdateSensorList();
-                    LoadAllSecurityDefaults();
-                    UpdateSecurityList();
-                    try { await RunMonitoringCommandAsync("stop"); } catch { }
-                    await Task.Delay(700);
-                    MonitorEnabled = await StartMonitoringAndVerifyAsync();
-                    StartPipeListeners();
-                    try { _ = RunMonitoringCommandAsync("heartbeat"); _ = RunMonitoringCommandAsync("sync"); } catch { }
-                    RenderDashboard();
-                    UpdateUI();
-                    _ = VerifyAndRepairIntakeVisibilityAsync();
-                    Refresh(selected.Name);
-                    return;
-                }
-                _profileManager.ApplyProfile(selected);
-                LoadSettings();
-                _hardwareMonitor.ConfigureSensors(_settings);
-                UpdateSensorList();
-                LoadAllSecurityDefaults();
-                UpdateSecurityList();
-                RenderPages();
-                _cpuHasData = _totalCores.HasValue || GetSensorValue("Производительность процессоров (%)").HasValue || GetSensorValue("Общая загрузка ЦП") != null;
-                _ramHasData = GetSensorValue("Использование памяти") != null || _hardwareMonitor.GetMemoryUsagePercent() is > 0;
-                _gpuHasData = GetGpuSensorValue("GPU Total (%)") != null;
-                ApplyMetricPreferences();
-                RedrawCharts();
-                if (TrySaveSettings(out var trayWarning))
-                    SetTransientStatus(_language == "pl-PL" ? "Aktywny profil: " + selected.Name : "Active profile: " + selected.Name);
-                else
-                    SetPersistentStatus(trayWarning ?? (_language == "pl-PL" ? "Nie udało się zapisać ustawień." : "Unable to save settings."));
-                Refresh(selected.Name);
-            }
-            catch (Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-            finally { apply.IsEnabled = true; }
-        };
-
-        create.Click += (_, _) =>
-        {
-            try
-            {
-                BringToFront();
-                var profile = _profileManager.CaptureCurrentSettings(_settings);
-                profile.CpuMetricsEnabled = _metricPrefs.Cpu;
-                profile.GpuMetricsEnabled = _metricPrefs.Gpu;
-                profile.NetworkMetricsEnabled = _metricPrefs.Network;
-                profile.StorageMetricsEnabled = _metricPrefs.Storage;
-                foreach (var page in _pages.Where(p => p.Group == _currentGroup && p.Stats.Any()))
-                {
-                    var set = new HashSet<string>(profile.HiddenStats) { page.MetricName };
-                    if (page.Stats.Any(s => _enabledStats.Contains(s.Name))) set.Remove(page.MetricName); else set.Add(page.MetricName);
-                    profile.HiddenStats = set.ToList();
-                }
-                foreach (var stat in _stats)
-                {
-                    var set = new HashSet<string>(profile.HiddenStats);
-                    if (_enabledStats.Contains(stat.Name)) set.Remove(stat.Name); else set.Add(stat.Name);
-                    profile.HiddenStats = set.ToList();
-                }
-                string oldKey = _metricKeys[_selectedMetric];
-                _metricKeys[_selectedMetric] = profile.Name;
-                foreach (var stat in _stats)
-                {
-                    var set = new HashSet<string>(profile.MetricAssignments);
-                    if (_enabledStats.Contains(stat.Name)) set.Add(stat.Name); else set.Remove(stat.Name);
-                    profile.MetricAssignments = set.ToList();
-                }
-                _metricKeys[_selectedMetric] = oldKey;
-                var collidingName = profile.Name;
-                int suffix = 2;
-                while (_profileManager.FindProfile(collidingName) != null)
-                    collidingName = profile.Name + " " + suffix++;
-                profile.Name = collidingName;
-                _profileManager.SaveProfile(profile, allowOverwrite: false);
-                Refresh(profile.Name);
-            }
-            catch (InvalidOperationException) { System.Windows.MessageBox.Show(_language == "pl-PL" ? "Profil o tej nazwie już istnieje." : "A profile with that name already exists.", "BridaTec", MessageBoxButton.OK, MessageBoxImage.Warning); }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
-        };
-
-        edit.Click += (_, _) =>
-        {
-            var selected = Selected(); if (selected == null) return;
-            try { ShowCustomThemeEditor(); }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
-        };
-
-        duplicate.Click += (_, _) =>
-        {
-            var selected = Selected(); if (selected == null) return;
-            var name = ShowInputBox(
-                _language == "pl-PL" ? "Duplikuj profil" : "Duplicate profile",
-                _language == "pl-PL" ? "Nazwa kopii profilu:" : "Profile copy name:",
-                selected.Name + (_language == "pl-PL" ? " - kopia" : " - copy"));
-            if (name == null) return;
-            try { _profileManager.DuplicateProfile(selected.Name, name); Refresh(name.Trim()); }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
-        };
-
-        rename.Click += (_, _) =>
-        {
-            var selected = Selected(); if (selected == null) return;
-            var name = ShowInputBox(
-                _language == "pl-PL" ? "Zmień nazwę" : "Rename",
-                _language == "pl-PL" ? "Nowa nazwa profilu:" : "New profile name:",
-                selected.Name);
-            if (name == null) return;
-            try
-            {
-                _profileManager.RenameProfile(selected.Name, name);
-                if (string.Equals(_settings.Theme, "Custom:" + selected.Name, StringComparison.OrdinalIgnoreCase))
-                {
-                    _settings.Theme = "Custom:" + name.Trim();
-                    _ = TrySaveSettings(out _);
-                    ApplyTheme(_settings.Theme);
-                }
-                Refresh(name.Trim());
-            }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
-        };
-
-        delete.Click += (_, _) =>
-        {
-            var selected = Selected(); if (selected == null) return;
-            if (System.Windows.MessageBox.Show(_language == "pl-PL" ? "Usunąć wybrany profil?" : "Delete selected profile?", "BridaTec", MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK) return;
-            try { _profileManager.DeleteProfile(selected.Name); Refresh(); }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error); }
-        };
-
-        Refresh();
+        st.Reload();
         window.Content = root;
         window.ShowDialog();
     }
@@ -415,31 +196,31 @@ public partial class MainWindow : Window
         {
             (polish ? "Akcent" : "Accent", (Func<string>)(() => working.Accent), (Action<string>)(v => working.Accent = v)),
             (polish ? "Akcent dodatkowy" : "Secondary accent", (Func<string>)(() => working.AccentSecondary), (Action<string>)(v => working.AccentSecondary = v)),
-            (polish ? "Akcent jasny" : "Accent highlight", (Func<string>)(() => working.AccentHighlight), (Action<string>)(v => working.AccentHighlight = v)),
+            (polish ? "Akcent jasny" : "Accent highlight", (Func<string>)(() => working.AccentBright), (Action<string>)(v => working.AccentBright = v)),
             (polish ? "Akcent ciemny" : "Dark accent", (Func<string>)(() => working.AccentDark), (Action<string>)(v => working.AccentDark = v)),
-            (polish ? "Tło główne" : "Main background", (Func<string>)(() => working.Background), (Action<string>)(v => working.Background = v)),
-            (polish ? "Tło paska bocznego" : "Sidebar background", (Func<string>)(() => working.Sidebar), (Action<string>)(v => working.Sidebar = v)),
-            (polish ? "Karty / panele" : "Cards / panels", (Func<string>)(() => working.CardBackground), (Action<string>)(v => working.CardBackground = v)),
-            (polish ? "Karty drugorzędne" : "Secondary cards", (Func<string>)(() => working.CardBackgroundAlt), (Action<string>)(v => working.CardBackgroundAlt = v)),
+            (polish ? "Tło główne" : "Main background", (Func<string>)(() => working.WindowBackground), (Action<string>)(v => working.WindowBackground = v)),
+            (polish ? "Tło paska bocznego" : "Sidebar background", (Func<string>)(() => working.SidebarBackground), (Action<string>)(v => working.SidebarBackground = v)),
+            (polish ? "Karty / panele" : "Cards / panels", (Func<string>)(() => working.PanelBackground), (Action<string>)(v => working.PanelBackground = v)),
+            (polish ? "Karty drugorzędne" : "Secondary cards", (Func<string>)(() => working.PanelAltBackground), (Action<string>)(v => working.PanelAltBackground = v)),
             (polish ? "Okna wyskakujące" : "Popup background", (Func<string>)(() => working.PopupBackground), (Action<string>)(v => working.PopupBackground = v)),
             (polish ? "Pola wejściowe" : "Input background", (Func<string>)(() => working.InputBackground), (Action<string>)(v => working.InputBackground = v)),
-            (polish ? "Obramowanie" : "Border", (Func<string>)(() => working.Border), (Action<string>)(v => working.Border = v)),
+            (polish ? "Obramowanie" : "Border", (Func<string>)(() => working.PanelBorder), (Action<string>)(v => working.PanelBorder = v)),
             (polish ? "Mocne obramowanie" : "Strong border", (Func<string>)(() => working.BorderStrong), (Action<string>)(v => working.BorderStrong = v)),
-            (polish ? "Najechanie" : "Hover", (Func<string>)(() => working.Hover), (Action<string>)(v => working.Hover = v)),
-            (polish ? "Wciśnięcie" : "Pressed", (Func<string>)(() => working.Pressed), (Action<string>)(v => working.Pressed = v)),
-            (polish ? "Zaznaczenie" : "Selected", (Func<string>)(() => working.Selected), (Action<string>)(v => working.Selected = v)),
+            (polish ? "Najechanie" : "Hover", (Func<string>)(() => working.HoverBackground), (Action<string>)(v => working.HoverBackground = v)),
+            (polish ? "Wciśnięcie" : "Pressed", (Func<string>)(() => working.PressedBackground), (Action<string>)(v => working.PressedBackground = v)),
+            (polish ? "Zaznaczenie" : "Selected", (Func<string>)(() => working.SelectedBackground), (Action<string>)(v => working.SelectedBackground = v)),
             (polish ? "Tekst główny" : "Primary text", (Func<string>)(() => working.TextPrimary), (Action<string>)(v => working.TextPrimary = v)),
             (polish ? "Tekst dodatkowy" : "Secondary text", (Func<string>)(() => working.TextSecondary), (Action<string>)(v => working.TextSecondary = v)),
             (polish ? "Tekst wyciszony" : "Muted text", (Func<string>)(() => working.TextMuted), (Action<string>)(v => working.TextMuted = v)),
-            (polish ? "Pasek przewijania" : "Scrollbar track", (Func<string>)(() => working.ScrollbarTrack), (Action<string>)(v => working.ScrollbarTrack = v)),
+            (polish ? "Pasek przewijania" : "Scrollbar track", (Func<string>)(() => working.ScrollTrack), (Action<string>)(v => working.ScrollTrack = v)),
             (polish ? "Ostrzeżenie" : "Warning", (Func<string>)(() => working.Warning), (Action<string>)(v => working.Warning = v)),
             (polish ? "Błąd / krytyczny" : "Danger", (Func<string>)(() => working.Danger), (Action<string>)(v => working.Danger = v)),
             (polish ? "Sukces" : "Success", (Func<string>)(() => working.Success), (Action<string>)(v => working.Success = v)),
-            (polish ? "Wykres CPU" : "CPU graph", (Func<string>)(() => working.GraphCpu), (Action<string>)(v => working.GraphCpu = v)),
-            (polish ? "Wykres GPU" : "GPU graph", (Func<string>)(() => working.GraphGpu), (Action<string>)(v => working.GraphGpu = v)),
-            (polish ? "Wykres RAM" : "RAM graph", (Func<string>)(() => working.GraphRam), (Action<string>)(v => working.GraphRam = v)),
-            (polish ? "Wykres sieci" : "Network graph", (Func<string>)(() => working.GraphNetwork), (Action<string>)(v => working.GraphNetwork = v)),
-            (polish ? "Wykres dysku" : "Storage graph", (Func<string>)(() => working.GraphStorage), (Action<string>)(v => working.GraphStorage = v))
+            (polish ? "Wykres CPU" : "CPU graph", (Func<string>)(() => working.ChartCpu), (Action<string>)(v => working.ChartCpu = v)),
+            (polish ? "Wykres GPU" : "GPU graph", (Func<string>)(() => working.ChartGpu), (Action<string>)(v => working.ChartGpu = v)),
+            (polish ? "Wykres RAM" : "RAM graph", (Func<string>)(() => working.ChartRam), (Action<string>)(v => working.ChartRam = v)),
+            (polish ? "Wykres sieci" : "Network graph", (Func<string>)(() => working.ChartNetwork), (Action<string>)(v => working.ChartNetwork = v)),
+            (polish ? "Wykres dysku" : "Storage graph", (Func<string>)(() => working.ChartStorage), (Action<string>)(v => working.ChartStorage = v))
         })
         {
             var rowGrid = new Grid { Margin = new Thickness(0, 0, 8, 9) };
@@ -489,6 +270,7 @@ public partial class MainWindow : Window
                 {
                     field.Item3(NormaliseThemeColour(box.Text));
                     swatch.Background = new SolidColorBrush(ParseThemeBrush(field.Item2()).Color);
+                    ApplyThemePalette(working);
                 }
                 catch
                 {
@@ -542,32 +324,22 @@ public partial class MainWindow : Window
         {
             _currentThemeTag = previousTag;
             _currentThemePalette = previousPalette.Clone();
-            ApplyTheme(previousTag);
-            ApplyTheme(previousTag);
+            ApplyThemeTag(previousTag, false);
+            ApplyThemeTag(previousTag, false);
             window.Close();
         };
         save.Click += (_, _) =>
         {
             try
             {
-                string name = BridaTecProfileManager.CleanProfileName(nameBox.Text);
-                working.Name = name;
-                _settings.CustomThemes ??= new List<CustomThemeDefinition>();
-                foreach (var old in _settings.CustomThemes.Where(t => string.Equals(t.Name, previousPalette.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)).ToList())
-                    _settings.CustomThemes.Remove(old);
-                _settings.CustomThemes.Add(working.ToDefinition());
-                _settings.Theme = "Custom:" + name;
-                _currentThemeTag = _settings.Theme;
-                _currentThemePalette = working.Clone();
-                bool saveErrorReported = false;
-                try { _profileManager.SaveCustomThemes(_settings.CustomThemes); }
-                catch (Exception ex)
-                {
-                    saveErrorReported = true;
-                    SetPersistentStatus(ex.Message);
-                }
-                ApplyTheme(_settings.Theme);
-                if (!saveErrorReported) SetTransientStatus(_language == "pl-PL" ? "Zapisano motyw: " + name : "Saved theme: " + name);
+                string name = nameBox.Text.Trim();
+                if (name.Length == 0 || name.Contains('\\') || BuiltInThemes.ContainsKey(name)) throw new ArgumentException(polish ? "Podaj inną nazwę motywu." : "Choose another theme name.");
+                if (!string.Equals("Custom:" + name, previousTag, StringComparison.OrdinalIgnoreCase) && CustomThemeExists(name) &&
+                    !ShowSysConfirm(polish ? "Zastąpić motyw?" : "Replace theme?", polish ? $"Motyw „{name}” już istnieje. Zastąpić go?" : $"'{name}' already exists. Replace it?", polish ? "Zastąp" : "Replace", polish ? "Anuluj" : "Cancel"))
+                    return;
+                if (!SaveCustomTheme(name, working)) throw new InvalidOperationException(polish ? "BridaTec nie mógł zapisać motywu." : "BridaTec could not save this theme.");
+                ReloadCustomThemeItems("Custom:" + name);
+                ApplyThemeTag("Custom:" + name, true);
                 saved = true;
                 window.Close();
             }
@@ -576,7 +348,7 @@ public partial class MainWindow : Window
                 System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         };
-        window.Closed += (_, _) => { if (!saved) { _currentThemeTag = previousTag; _currentThemePalette = previousPalette.Clone(); ApplyTheme(previousTag); } };
+        window.Closed += (_, _) => { if (!saved) { _currentThemeTag = previousTag; _currentThemePalette = previousPalette.Clone(); ApplyThemeTag(previousTag, false); } };
         window.Content = root;
         nameBox.SelectAll();
         window.ShowDialog();

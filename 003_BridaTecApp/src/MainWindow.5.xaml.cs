@@ -162,7 +162,7 @@ public partial class MainWindow : Window
 
                 if (metric == "temperature")
                 {
-                    valueText = Temp((float)value.Value);
+                    valueText = FormatTemperatureSetting((float)value.Value);
                 }
                 else
                 {
@@ -295,7 +295,7 @@ public partial class MainWindow : Window
         return (viewbox, path);
     }
 
-    private (Border border, TextBlock value, TextBlock sub, Path path, FrameworkElement plot) CreateCompactMetricCard(
+    private (Border Card, TextBlock Value, TextBlock Sub, Path Graph, FrameworkElement GraphHost) CreateCompactMetricCard(
         string label,
         string graphResource)
     {
@@ -438,7 +438,7 @@ public partial class MainWindow : Window
         Dispatcher.BeginInvoke(new Action(OpenOverlayMode), System.Windows.Threading.DispatcherPriority.Background);
     }
 
-    private (Border border, TextBlock value, TextBlock sub, Path path, FrameworkElement plot) CreateOverlayMetricCard(
+    private (Border Card, TextBlock Value, TextBlock Sub, Path Graph, FrameworkElement GraphHost) CreateOverlayMetricCard(
         string label,
         string graphResource,
         OverlayLayoutPreset preset)

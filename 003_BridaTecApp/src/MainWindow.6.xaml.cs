@@ -9,6 +9,8 @@ using System.Security.Principal;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Windows;
+using System.Windows.Controls;
 using Microsoft.Win32;
 using BridaTec.Core;
 using Color = System.Windows.Media.Color;
@@ -208,24 +210,19 @@ public partial class MainWindow
         _trayMenu.Items.Add(CreateItem(_language == "pl-PL" ? "Panel główny" : "Dashboard", (_, _) =>
         {
             RestoreFromTray();
-            SelectTab("Menu");
-            ShowDashboard();
+            NavigateToSection("Dashboard");
         }));
 
         _trayMenu.Items.Add(new Separator { Style = separatorStyle });
 
         _trayMenu.Items.Add(CreateItem(_language == "pl-PL" ? "Tryb kompaktowy" : "Compact mode", (_, _) =>
         {
-            RestoreFromTray();
-            SelectTab("BridaTec");
-            ShowCompactMode();
+            OpenCompactMode();
         }));
 
         _trayMenu.Items.Add(CreateItem(_language == "pl-PL" ? "Tryb nakładki" : "Overlay mode", (_, _) =>
         {
-            RestoreFromTray();
-            SelectTab("BridaTec");
-            ShowOverlayMode();
+            OpenOverlayMode();
         }));
 
         if (_overlayWindow?.IsVisible == true)
@@ -244,14 +241,9 @@ public partial class MainWindow
 
         _trayMenu.Items.Add(CreateItem(_language == "pl-PL" ? "Zakończ BridaTec" : "Exit BridaTec", (_, _) =>
         {
-            _allowRealClose = true;
+            _allowClose = true;
+            CloseCompanionWindows();
             RemoveTrayIcon();
-            RestoreBackdropFollow();
-            StopOverlayModeInternal();
-            StopCompactModeInternal();
-            ApplyLogMaximumSize();
-            LogService.StopDisconnectedMonitoring();
-            _closingCleanupComplete = true;
             Close();
             System.Windows.Application.Current.Shutdown();
         }));

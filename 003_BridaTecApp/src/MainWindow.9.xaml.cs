@@ -19,6 +19,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using BridaTec.Core;
+using Path = System.Windows.Shapes.Path;
 
 namespace BridaTec.App;
 
@@ -358,7 +359,7 @@ public partial class MainWindow : Window
 
     private void RefreshCompanionWindow(CompanionModeUi? ui,
         (string CpuValue, string CpuSub, string GpuValue, string GpuSub, string RamValue, string RamSub,
-         string NetValue, string NetSub, FpsMonitor.FpsSnapshot Fps) values)
+         string NetValue, string NetSub, FpsSnapshot Fps) values)
     {
         if (ui is null || !ui.Window.IsVisible)
         {
@@ -435,8 +436,6 @@ public partial class MainWindow : Window
     private sealed record SystemInfoDriveRow(string Name, string Details, string Capacity);
 
     private sealed record UserProcessRow(string Name, int Pid, string MemoryText, long MemoryBytes, int Threads);
-
-    private sealed partial record UserRow(string UserName, string StatusText, int ProcessCount, string MemoryText, long MemoryBytes, List<UserProcessRow> Processes);
 
     internal static string? FindSensor(IEnumerable<SensorReading> items, params string[] typeParts)
         => items.FirstOrDefault(x => typeParts.Any(part => Contains(x.HardwareType, part)))?.HardwareName;

@@ -423,63 +423,63 @@ public partial class MainWindow
                 name = name.Replace("Windows 10", "Windows 11", StringComparison.OrdinalIgnoreCase);
             }
 
-            Set("SiComputerText", $"{(_language == "pl-PL" ? "Komputer" : "Computer")}: {Environment.MachineName}");
-            Set("SiWindowsText", $"Windows: {name}{(string.IsNullOrWhiteSpace(display) ? "" : $" {display}")}");
-            Set("SiBuildText", $"{(_language == "pl-PL" ? "Kompilacja" : "Build")}: {build}");
-            Set("SiUptimeText", $"{(_language == "pl-PL" ? "Czas pracy" : "Uptime")}: {FormatUptime(TimeSpan.FromMilliseconds(Environment.TickCount64))}");
+            SetText("SiComputerText", $"{(_language == "pl-PL" ? "Komputer" : "Computer")}: {Environment.MachineName}");
+            SetText("SiWindowsText", $"Windows: {name}{(string.IsNullOrWhiteSpace(display) ? "" : $" {display}")}");
+            SetText("SiBuildText", $"{(_language == "pl-PL" ? "Kompilacja" : "Build")}: {build}");
+            SetText("SiUptimeText", $"{(_language == "pl-PL" ? "Czas pracy" : "Uptime")}: {FormatUptime(TimeSpan.FromMilliseconds(Environment.TickCount64))}");
 
             string? maker = ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardManufacturer");
             string? product = ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BaseBoardProduct");
-            Set("SiBoardText", $"{(_language == "pl-PL" ? "Płyta główna" : "Motherboard")}: {CleanBoardName(maker, product)}");
-            Set("SiBiosVendorText", $"{(_language == "pl-PL" ? "Producent BIOS-u" : "BIOS vendor")}: {ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVendor") ?? "--"}");
-            Set("SiBiosVersionText", $"{(_language == "pl-PL" ? "Wersja BIOS-u" : "BIOS version")}: {ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion") ?? "--"}");
+            SetText("SiBoardText", $"{(_language == "pl-PL" ? "Płyta główna" : "Motherboard")}: {CleanBoardName(maker, product)}");
+            SetText("SiBiosVendorText", $"{(_language == "pl-PL" ? "Producent BIOS-u" : "BIOS vendor")}: {ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVendor") ?? "--"}");
+            SetText("SiBiosVersionText", $"{(_language == "pl-PL" ? "Wersja BIOS-u" : "BIOS version")}: {ReadRegistryString(@"HARDWARE\DESCRIPTION\System\BIOS", "BIOSVersion") ?? "--"}");
 
             var readings = (IReadOnlyList<SensorReading>?)_latestSensorSnapshot?.Readings ?? Array.Empty<SensorReading>();
-            string cpu = ResolveHardwareName(readings, "cpu");
-            string gpu = ResolveHardwareName(readings, "gpu");
-            Set("SiCpuNameText", string.IsNullOrWhiteSpace(cpu) ? LocalizeLiteral("CPU: detecting...") : cpu);
-            Set("SiGpuNameText", string.IsNullOrWhiteSpace(gpu) ? LocalizeLiteral("GPU: detecting...") : gpu);
+            string cpu = FindComponent(readings, "cpu");
+            string gpu = FindComponent(readings, "gpu");
+            SetText("SiCpuNameText", string.IsNullOrWhiteSpace(cpu) ? LocalizeLiteral("CPU: detecting...") : cpu);
+            SetText("SiGpuNameText", string.IsNullOrWhiteSpace(gpu) ? LocalizeLiteral("GPU: detecting...") : gpu);
 
             int cores = GetPhysicalCoreCountFromEnvironment();
             if (cores <= 0 || cores > Environment.ProcessorCount) cores = Math.Max(1, Environment.ProcessorCount / 2);
-            Set("SiCpuCoresText", $"{(_language == "pl-PL" ? "Rdzenie / wątki" : "Cores / threads")}: {cores} / {Environment.ProcessorCount}");
+            SetText("SiCpuCoresText", $"{(_language == "pl-PL" ? "Rdzenie / wątki" : "Cores / threads")}: {cores} / {Environment.ProcessorCount}");
 
             SensorReading? cpuClock = Find(readings, "cpu", "clock", "core") ?? Find(readings, "cpu", "clock", null);
             SensorReading? gpuClock = Find(readings, "gpu", "clock", "core") ?? Find(readings, "gpu", "clock", null);
-            Set("SiCpuClockText", $"{(_language == "pl-PL" ? "Bieżące taktowanie" : "Current clock")}: {(cpuClock == null ? "--" : $"{cpuClock.Value:0} MHz")}");
-            Set("SiGpuClockText", $"{(_language == "pl-PL" ? "Bieżące taktowanie" : "Current clock")}: {(gpuClock == null ? "--" : $"{gpuClock.Value:0} MHz")}");
+            SetText("SiCpuClockText", $"{(_language == "pl-PL" ? "Bieżące taktowanie" : "Current clock")}: {(cpuClock == null ? "--" : $"{cpuClock.Value:0} MHz")}");
+            SetText("SiGpuClockText", $"{(_language == "pl-PL" ? "Bieżące taktowanie" : "Current clock")}: {(gpuClock == null ? "--" : $"{gpuClock.Value:0} MHz")}");
 
             var gpuUsed = FindGpuMemory(readings, "memory used");
             var gpuTotal = FindGpuMemory(readings, "memory total");
             if (gpuUsed != null && gpuTotal != null)
             {
-                Set("SiGpuVramText", $"VRAM: {gpuUsed.Value / 1024f:0.##} / {gpuTotal.Value / 1024f:0.##} GB");
+                SetText("SiGpuVramText", $"VRAM: {gpuUsed.Value / 1024f:0.##} / {gpuTotal.Value / 1024f:0.##} GB");
             }
             else if (gpuTotal != null)
             {
-                Set("SiGpuVramText", $"VRAM: {gpuTotal.Value / 1024f:0.##} GB");
+                SetText("SiGpuVramText", $"VRAM: {gpuTotal.Value / 1024f:0.##} GB");
             }
             else
             {
-                Set("SiGpuVramText", "VRAM: --");
+                SetText("SiGpuVramText", "VRAM: --");
             }
 
             var ramLoad = Find(readings, "memory", "load", "memory") ?? Find(readings, "memory", "load", null);
             double totalGb = GetTotalPhysicalMemoryGb();
             totalGb = RoundRamCapacity(totalGb);
-            Set("SiRamTotalText", $"{(_language == "pl-PL" ? "Zainstalowano" : "Installed")}: {(totalGb > 0 ? $"{totalGb:0} GB" : "--")}");
-            Set("SiRamUsedText", $"{(_language == "pl-PL" ? "Obecnie używane" : "Currently used")}: {(ramLoad == null || totalGb <= 0 ? "--" : $"{totalGb * Clamp(ramLoad.Value) / 100:0.#} GB")}");
+            SetText("SiRamTotalText", $"{(_language == "pl-PL" ? "Zainstalowano" : "Installed")}: {(totalGb > 0 ? $"{totalGb:0} GB" : "--")}");
+            SetText("SiRamUsedText", $"{(_language == "pl-PL" ? "Obecnie używane" : "Currently used")}: {(ramLoad == null || totalGb <= 0 ? "--" : $"{totalGb * Clamp(ramLoad.Value) / 100:0.#} GB")}");
             var ramClock = FindRamClock(readings);
             float? ramClockMhz = ramClock != null ? ramClock.Value : (_fallbackRamClockMhz > 0 ? (float)_fallbackRamClockMhz : null);
-            Set("SiRamClockText", $"{(_language == "pl-PL" ? "Taktowanie" : "Clock")}: {(ramClockMhz == null ? "--" : $"{ramClockMhz.Value:0} MHz")}");
+            SetText("SiRamClockText", $"{(_language == "pl-PL" ? "Taktowanie" : "Clock")}: {(ramClockMhz == null ? "--" : $"{ramClockMhz.Value:0} MHz")}");
 
             var net = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback && n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Tunnel)
                 .OrderByDescending(n => n.Speed)
                 .FirstOrDefault();
-            Set("SiNetworkAdapterText", $"{(_language == "pl-PL" ? "Karta sieciowa" : "Adapter")}: {net?.Name ?? "--"}");
-            Set("SiNetworkTypeText", $"{(_language == "pl-PL" ? "Typ" : "Type")}: {(net == null ? "--" : FriendlyNetworkType(net.NetworkInterfaceType))}");
-            Set("SiNetworkSpeedText", $"{(_language == "pl-PL" ? "Prędkość łącza" : "Link speed")}: {(net == null || net.Speed <= 0 ? "--" : $"{net.Speed / 1_000_000.0:0.#} Mbps")}");
+            SetText("SiNetworkAdapterText", $"{(_language == "pl-PL" ? "Karta sieciowa" : "Adapter")}: {net?.Name ?? "--"}");
+            SetText("SiNetworkTypeText", $"{(_language == "pl-PL" ? "Typ" : "Type")}: {(net == null ? "--" : FriendlyNetworkType(net.NetworkInterfaceType))}");
+            SetText("SiNetworkSpeedText", $"{(_language == "pl-PL" ? "Prędkość łącza" : "Link speed")}: {(net == null || net.Speed <= 0 ? "--" : $"{net.Speed / 1_000_000.0:0.#} Mbps")}");
 
             var driveRows = new List<SystemInfoDriveRow>();
             foreach (var drive in System.IO.DriveInfo.GetDrives())
@@ -491,7 +491,7 @@ public partial class MainWindow
                     driveRows.Add(new SystemInfoDriveRow(
                         drive.Name.TrimEnd('\\'),
                         $"{label}  •  {LocalizeLiteral(drive.DriveType switch { DriveType.Fixed => "Fixed drive", DriveType.Removable => "Removable drive", DriveType.Network => "Network drive", DriveType.CDRom => "Optical drive", DriveType.Ram => "RAM drive", _ => drive.DriveType.ToString() })}  •  {drive.DriveFormat}",
-                        $"{FormatBytes(drive.TotalSize - drive.AvailableFreeSpace)} {LocalizeLiteral("used")} / {FormatBytes(drive.TotalSize)}"));
+                        $"{FormatStorageBytes(drive.TotalSize - drive.AvailableFreeSpace)} {LocalizeLiteral("used")} / {FormatStorageBytes(drive.TotalSize)}"));
                 }
                 catch { }
             }
@@ -519,12 +519,12 @@ public partial class MainWindow
         string text = string.Join(Environment.NewLine, new[]
         {
             pl ? "BRIDATEC — INFORMACJE O SYSTEMIE" : "BRIDATEC SYSTEM INFORMATION",
-            TextOf("SiComputerText"), TextOf("SiWindowsText"), TextOf("SiBuildText"), TextOf("SiUptimeText"),
-            TextOf("SiBoardText"), TextOf("SiBiosVendorText"), TextOf("SiBiosVersionText"),
-            "CPU: " + TextOf("SiCpuNameText"), TextOf("SiCpuCoresText"), TextOf("SiCpuClockText"),
-            "GPU: " + TextOf("SiGpuNameText"), TextOf("SiGpuVramText"), TextOf("SiGpuClockText"),
-            "RAM: " + TextOf("SiRamTotalText"), TextOf("SiRamUsedText"), TextOf("SiRamClockText"),
-            TextOf("SiNetworkAdapterText"), TextOf("SiNetworkTypeText"), TextOf("SiNetworkSpeedText"),
+            GetText("SiComputerText"), GetText("SiWindowsText"), GetText("SiBuildText"), GetText("SiUptimeText"),
+            GetText("SiBoardText"), GetText("SiBiosVendorText"), GetText("SiBiosVersionText"),
+            "CPU: " + GetText("SiCpuNameText"), GetText("SiCpuCoresText"), GetText("SiCpuClockText"),
+            "GPU: " + GetText("SiGpuNameText"), GetText("SiGpuVramText"), GetText("SiGpuClockText"),
+            "RAM: " + GetText("SiRamTotalText"), GetText("SiRamUsedText"), GetText("SiRamClockText"),
+            GetText("SiNetworkAdapterText"), GetText("SiNetworkTypeText"), GetText("SiNetworkSpeedText"),
             pl ? "Dyski:" : "Storage:", string.Join(Environment.NewLine, drives.Select(d => $"  {d.Name}: {d.Details} — {d.Capacity}"))
         });
         try { Clipboard.SetText(text); } catch { }

@@ -512,10 +512,10 @@ public partial class MainWindow
         };
         SourceInitialized += (_, _) =>
         {
-            if (PresentationSource.FromVisual(this) is HwndSource source) { source.AddHook(WindowMessageHook); RegisterConfiguredHotkeys(loadFromSettings: false); }
+            if (PresentationSource.FromVisual(this) is HwndSource source) { source.AddHook(WindowMessageHook); RegisterConfiguredHotkeys(showErrors: false); }
         };
         Application.Current.SessionEnding += (_, _) => _allowClose = true;
-        StateChanged += MainWindow_StateChanged;
+        StateChanged += OnStateChanged;
 
         Closing += (_, e) =>
         {

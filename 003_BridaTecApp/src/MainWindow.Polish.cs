@@ -187,10 +187,10 @@ namespace BridaTec.App
             UnregisterHotKey(handle, CompactHotkeyId);
             UnregisterHotKey(handle, OverlayHotkeyId);
 
-            RegisterHotkey(CompactHotkeyId, _compactHotkeyModifiers, _compactHotkeyVirtualKey, string.IsNullOrWhiteSpace(_compactHotkeyDisplay) ? "Compact Mode" : _compactHotkeyDisplay, showErrors);
+            TryRegisterHotKey(handle, showErrors, CompactHotkeyId, _compactHotkeyModifiers, _compactHotkeyVirtualKey, string.IsNullOrWhiteSpace(_compactHotkeyDisplay) ? "Compact Mode" : _compactHotkeyDisplay);
             if (_overlayHotkeyVirtualKey != 0 && _overlayHotkeyVirtualKey == _compactHotkeyVirtualKey && _overlayHotkeyModifiers == _compactHotkeyModifiers)
                 return;
-            RegisterHotkey(OverlayHotkeyId, _overlayHotkeyModifiers, _overlayHotkeyVirtualKey, string.IsNullOrWhiteSpace(_overlayHotkeyDisplay) ? "Overlay Mode" : _overlayHotkeyDisplay, showErrors);
+            TryRegisterHotKey(handle, showErrors, OverlayHotkeyId, _overlayHotkeyModifiers, _overlayHotkeyVirtualKey, string.IsNullOrWhiteSpace(_overlayHotkeyDisplay) ? "Overlay Mode" : _overlayHotkeyDisplay);
         }
 
         private void UnregisterConfiguredHotkeys()

@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using BridaTec.App.Services;
 using MessageBox = System.Windows.MessageBox;
-using BridaTecWindowsDpiScalingService = BridaTec.App.Services.WindowsDpiScalingService;
 
 namespace BridaTec.App;
 
@@ -18,8 +16,6 @@ public partial class MainWindow
         {
             return;
         }
-
-        WindowDragService.StopMoving();
 
         DashboardContent.Visibility = Visibility.Collapsed;
         PerformanceSection.Visibility = Visibility.Collapsed;
@@ -34,23 +30,21 @@ public partial class MainWindow
         {
             case "Performance":
                 PerformanceSection.Visibility = Visibility.Visible;
-                _ = RefreshPerformancePanelsVisibilityAsync();
-                UpdatePerformanceTopMenu();
                 break;
             case "Processes":
                 ProcessesSection.Visibility = Visibility.Visible;
                 break;
             case "Storage":
                 StorageSection.Visibility = Visibility.Visible;
-                RefreshStoragePanel();
+                RefreshStorage();
                 break;
             case "Network":
                 NetworkSection.Visibility = Visibility.Visible;
-                RefreshNetworkPanel();
+                RefreshNetwork();
                 break;
             case "Users":
                 UsersSection.Visibility = Visibility.Visible;
-                _ = RefreshUsersPanelAsync(false);
+                _ = RefreshUsersAsync(false);
                 break;
             case "SystemInfo":
                 SystemInfoSection.Visibility = Visibility.Visible;
@@ -65,20 +59,10 @@ public partial class MainWindow
 
         HighlightNavigation(section);
 
-        if (saveToHistory)
-        {
-            PushNavigationHistory(section);
-        }
-
     }
 
     private bool CloseOtherFloatingPanels(string targetSection)
     {
-        if (ModeDescriptionPanel?.Visibility == Visibility.Visible)
-        {
-            UpdateModeInfoButtons(null);
-        }
-
         return true;
     }
 

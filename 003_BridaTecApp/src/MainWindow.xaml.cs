@@ -40,7 +40,7 @@ namespace BridaTec.App
                     var row = new UserProcessRow(
                         process.ProcessName,
                         process.Id,
-                        FormatBytes(memory),
+                        FormatStorageBytes(memory),
                         memory,
                         process.Threads.Count);
 
@@ -75,7 +75,7 @@ namespace BridaTec.App
                         g.Key,
                         signedInText,
                         processes.Count,
-                        FormatBytes(totalMemory),
+                        FormatStorageBytes(totalMemory),
                         totalMemory,
                         processes
                     );
@@ -107,7 +107,7 @@ namespace BridaTec.App
 
             if (FindName("UsersMemoryText") is TextBlock usersMemory)
             {
-                usersMemory.Text = FormatBytes(rows.Sum(r => r.MemoryBytes));
+                usersMemory.Text = FormatStorageBytes(rows.Sum(r => r.MemoryBytes));
             }
         }
 
