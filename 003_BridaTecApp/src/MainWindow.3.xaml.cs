@@ -468,7 +468,7 @@ public partial class MainWindow
                 _sensorTimer.Interval = TimeSpan.FromSeconds(interval);
             }
 
-            SelectComboTag(PollingIntervalCombo, interval.ToString("0.0", CultureInfo.InvariantCulture));
+            SelectComboTag(PollingIntervalCombo, interval.ToString("0.###", CultureInfo.InvariantCulture));
 
             if (PollingIntervalCombo.SelectedItem == null)
             {

@@ -524,7 +524,7 @@ public partial class MainWindow
         {
             SyncComboDisplay(interval);
             _sensorTimer.Interval = TimeSpan.FromSeconds(seconds);
-            SaveSetting("MonitoringInterval", seconds.ToString(CultureInfo.InvariantCulture));
+            SaveSetting("MonitoringInterval", seconds.ToString("0.###", CultureInfo.InvariantCulture));
             RefreshActivityGraphRange();
         }
     }
