@@ -117,10 +117,10 @@ public partial class MainWindow : Window {
             }
             geometry.Freeze(); return geometry;
         }
-        private static Geometry MakeGraph(SampleHistory source, bool autoScale)
+        private static Geometry MakeGraph(SampleHistory source, bool autoScale, double width = 900, double height = 190, int samples = 0)
         {
             if (source.Count == 0) return Geometry.Empty;
-            double[] values = source.GetAveragedTail(source.Count, 720, out _);
+            double[] values = source.GetAveragedTail(samples > 0 ? samples : source.Count, 720, out _);
             double max = 100;
             if (autoScale) max = Math.Max(1, values.Max());
             var geometry = new StreamGeometry();
@@ -128,8 +128,8 @@ public partial class MainWindow : Window {
             {
                 for (int i = 0; i < values.Length; i++)
                 {
-                    double x = values.Length == 1 ? 900 : i * 900.0 / (values.Length - 1);
-                    double y = 190 - (Math.Clamp(values[i] / max, 0, 1) * 190);
+                    double x = values.Length == 1 ? width : i * width / (values.Length - 1);
+                    double y = height - (Math.Clamp(values[i] / max, 0, 1) * height);
                     Point p = new(x, y);
                     if (i == 0) c.BeginFigure(p, false, false); else c.LineTo(p, true, false);
                 }
