@@ -227,10 +227,13 @@ public partial class MainWindow : Window
 
     private async void EndSelectedProcessesButton_Click(object sender, RoutedEventArgs e)
     {
-        var targetsAll = _processRows
+        await EndProcessesAsync(_processRows
             .Where(r => _checkedProcessIds.Contains(r.Pid))
-            .ToList();
+            .ToList());
+    }
 
+    private async Task EndProcessesAsync(List<ProcessRow> targetsAll)
+    {
         if (targetsAll.Count == 0)
             return;
 

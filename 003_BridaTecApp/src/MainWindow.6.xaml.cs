@@ -570,13 +570,10 @@ public partial class MainWindow
 
             SetServiceState(true, LocalizeLiteral("Connected"));
             _latestSensorSnapshot = snapshot;
+            CaptureBackgroundTelemetry(snapshot);
             if (IsVisible && WindowState != WindowState.Minimized)
             {
                 UpdateDashboard(snapshot, true);
-            }
-            else
-            {
-                CaptureBackgroundTelemetry(snapshot);
             }
             EvaluateHardwareAlerts(snapshot);
 

@@ -14,10 +14,14 @@ public partial class MainWindow
     private const int WM_LBUTTONDBLCLK = 0x0203;
     private const int WM_RBUTTONUP = 0x0205;
     private const uint NIM_ADD = 0;
+    private const uint NIM_MODIFY = 1;
     private const uint NIM_DELETE = 2;
     private const uint NIF_MESSAGE = 1;
     private const uint NIF_ICON = 2;
     private const uint NIF_TIP = 4;
+    private const uint NIF_INFO = 0x10;
+    private const uint NIIF_INFO = 1;
+    private const uint NIIF_WARNING = 2;
     private const uint IMAGE_ICON = 1;
     private const int IDI_APPLICATION = 32512;
     private const int GWL_EXSTYLE = -20;
@@ -55,4 +59,22 @@ public partial class MainWindow
 
     [DllImport("user32.dll", EntryPoint = "SetWindowLongPtr")]
     private static extern IntPtr SetWindowLongPtr64(IntPtr hWnd, int nIndex, IntPtr dwNewLong);
+
+    [DllImport("advapi32.dll", SetLastError = true)]
+    private static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
+
+    [DllImport("advapi32.dll", SetLastError = true)]
+    private static extern bool GetTokenInformation(IntPtr tokenHandle, int tokenInformationClass, IntPtr tokenInformation, int tokenInformationLength, out int returnLength);
+
+    [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern bool LookupAccountSid(string? systemName, IntPtr sid, StringBuilder? name, ref uint nameLength, StringBuilder? domainName, ref uint domainLength, out int use);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool CloseHandle(IntPtr handle);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool GetLogicalProcessorInformation(IntPtr buffer, ref uint returnLength);
+
+    [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
+    private static extern bool GlobalMemoryStatusEx([In, Out] MemoryStatusEx buffer);
 }

@@ -488,7 +488,7 @@ public partial class MainWindow
         _processView.Filter = ProcessFilter;
         ApplyProcessSort();
         _sensorTimer = new() { Interval = TimeSpan.FromSeconds(1) };
-        _sensorTimer.Tick += async (_, _) => await RefreshSensorsAsync();
+        _sensorTimer.Tick += (_, _) => RefreshSensorsAndNetwork();
         _processTimer = new() { Interval = TimeSpan.FromMilliseconds(1500) };
         _processTimer.Tick += async (_, _) =>
         {
