@@ -233,7 +233,11 @@ public partial class MainWindow
                 var item = CreateItem(clickThroughCheck.IsChecked == true
                     ? (_language == "pl-PL" ? "Wyłącz przepuszczanie kliknięć" : "Disable overlay click-through")
                     : (_language == "pl-PL" ? "Włącz przepuszczanie kliknięć" : "Enable overlay click-through"),
-                    (_, _) => clickThroughCheck.IsChecked = !clickThroughCheck.IsChecked);
+                    (_, _) =>
+                    {
+                        clickThroughCheck.IsChecked = !clickThroughCheck.IsChecked;
+                        DisplayModeSetting_Click(clickThroughCheck, new RoutedEventArgs());
+                    });
                 _trayMenu.Items.Add(item);
             }
         }

@@ -1,5 +1,9 @@
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
@@ -78,14 +82,14 @@ public partial class MainWindow : Window
     internal TextBlock MonitoringIntervalDescriptionText = new();
     internal ComboBox PollingIntervalCombo = new();
     internal TextBlock ProcessRefreshValueText = new();
-    internal Slider ProcessRefreshSlider = new();
+    internal Slider ProcessRefreshSlider = new() { Minimum = 0.5, Maximum = 5 };
     internal TextBlock LanguageTitleText = new();
     internal TextBlock LanguageDescriptionText = new();
     internal ComboBox LanguageCombo = new();
     internal ComboBox ThemeCombo = new();
     internal Button DeleteThemeButton = new() { Content = "Delete" };
     internal TextBlock InterfaceScaleValueText = new();
-    internal Slider InterfaceScaleSlider = new();
+    internal Slider InterfaceScaleSlider = new() { Minimum = 90, Maximum = 120 };
     internal ComboBox StartupDisplayModeCombo = new();
     internal Button CompactHotkeyButton = new();
     internal Button OverlayHotkeyButton = new();
@@ -102,7 +106,7 @@ public partial class MainWindow : Window
     internal CheckBox OverlayClickThroughCheck = new() { Content = "Overlay click-through" };
     internal CheckBox MiniGraphsCheck = new() { Content = "Mini graphs" };
     internal TextBlock OverlayOpacityValueText = new();
-    internal Slider OverlayOpacitySlider = new();
+    internal Slider OverlayOpacitySlider = new() { Minimum = 55, Maximum = 100 };
     internal CheckBox StartWithWindowsCheck = new() { Content = "Start with Windows" };
     internal CheckBox StartMinimizedCheck = new() { Content = "Start minimized" };
     internal CheckBox MinimizeToTrayCheck = new() { Content = "Minimize to tray" };
@@ -111,11 +115,11 @@ public partial class MainWindow : Window
     internal ComboBox DataRateUnitCombo = new();
     internal CheckBox HardwareAlertsCheck = new() { Content = "Hardware alerts" };
     internal TextBlock CpuAlertValueText = new();
-    internal Slider CpuAlertSlider = new();
+    internal Slider CpuAlertSlider = new() { Minimum = 60, Maximum = 100 };
     internal TextBlock GpuAlertValueText = new();
-    internal Slider GpuAlertSlider = new();
+    internal Slider GpuAlertSlider = new() { Minimum = 60, Maximum = 100 };
     internal TextBlock RamAlertValueText = new();
-    internal Slider RamAlertSlider = new();
+    internal Slider RamAlertSlider = new() { Minimum = 50, Maximum = 100 };
     internal Button TestAlertButton = new() { Content = "Test" };
 
     internal Grid ProcessesSection = new() { Visibility = Visibility.Collapsed };
@@ -259,6 +263,28 @@ public partial class MainWindow : Window
     private void InitializeComponent()
     {
         WindowStyle = WindowStyle.None;
+
+        // The code finds these controls with FindName, as it would in a XAML window.
+        NameScope.SetNameScope(this, new NameScope());
+        foreach (var field in typeof(MainWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        {
+            if (field.IsAssembly && field.GetValue(this) is FrameworkElement element)
+            {
+                RegisterName(field.Name, element);
+            }
+        }
+
+        AddComboItems(PollingIntervalCombo, ("0.5", "0.5 s"), ("1", "1 s"), ("2", "2 s"), ("3", "3 s"), ("5", "5 s"));
+        AddComboItems(LanguageCombo, ("en-GB", "English (UK)"), ("pl-PL", "Polski"));
+        AddComboItems(ThemeCombo, ("Blue", "Blue"), ("Purple", "Purple"), ("Green", "Green"), ("Yellow", "Yellow"), ("Cyberpunk", "Cyberpunk"), ("CustomEditor", "Custom"));
+        AddComboItems(StartupDisplayModeCombo, ("Normal", "Normal"), ("Compact", "Compact Mode"), ("Overlay", "Overlay Mode"), ("Remember", "Remember Last Mode"));
+        AddComboItems(OverlaySizeCombo, ("Small", "Small"), ("Normal", "Normal"), ("Big", "Big"));
+        AddComboItems(CloseBehaviourCombo, ("Exit", "Exit"), ("Tray", "Minimise To Tray"));
+        AddComboItems(TemperatureUnitCombo, ("C", "°C"), ("F", "°F"));
+        AddComboItems(DataRateUnitCombo, ("Auto", "Auto"), ("KB", "KB/s"), ("MB", "MB/s"));
+        AddComboItems(ProcessThresholdCombo, ("0", "All"), ("1", "> 1%"), ("5", "> 5%"), ("10", "> 10%"), ("25", "> 25%"));
+        ProcessThresholdCombo.SelectedIndex = 0;
+        AddComboItems(ActivityRangeCombo, ("60", "1 min"), ("300", "5 min"), ("900", "15 min"), ("1800", "30 min"), ("3600", "60 min"));
 
         var navigationButtons = new (Button Button, TextBlock Label)[]
         {
@@ -452,6 +478,10 @@ public partial class MainWindow : Window
         RefreshProcessesButton.Click += RefreshProcessesButton_Click;
         EndSelectedProcessesButton.Click += EndSelectedProcessesButton_Click;
 
+        ProcessSortNameButton.Tag = "Name";
+        ProcessSortCpuButton.Tag = "Cpu";
+        ProcessSortMemoryButton.Tag = "Memory";
+        ProcessSortThreadsButton.Tag = "Threads";
         ProcessSortNameButton.Content = LayoutRow(ProcessHeaderText, ProcessSortNameArrow, ProcessCountText);
         ProcessSortCpuButton.Content = LayoutRow(new TextBlock { Text = "CPU" }, ProcessSortCpuArrow);
         ProcessSortMemoryButton.Content = LayoutRow(new TextBlock { Text = "RAM" }, ProcessSortMemoryArrow);
@@ -471,6 +501,26 @@ public partial class MainWindow : Window
             LayoutRow(searchField, CpuThresholdLabel, ProcessThresholdCombo, RefreshProcessesButton, EndSelectedProcessesButton),
             LayoutRow(ProcessSortNameButton, ProcessSortCpuButton, ProcessSortMemoryButton, ProcessSortThreadsButton));
         DockPanel.SetDock(top, Dock.Top);
+
+        var selectCheck = new FrameworkElementFactory(typeof(CheckBox));
+        selectCheck.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(ProcessRow.IsChecked)) { Mode = BindingMode.TwoWay });
+        selectCheck.AddHandler(ToggleButton.ClickEvent, new RoutedEventHandler(ProcessSelectionCheck_Changed));
+        var rowStyle = new Style(typeof(ListViewItem));
+        rowStyle.Setters.Add(new EventSetter(PreviewMouseRightButtonDownEvent, new MouseButtonEventHandler(ProcessItem_PreviewMouseRightButtonDown)));
+        rowStyle.Setters.Add(new EventSetter(Control.MouseDoubleClickEvent, new MouseButtonEventHandler(ProcessItem_MouseDoubleClick)));
+        ProcessList.ItemContainerStyle = rowStyle;
+        ProcessList.View = new GridView
+        {
+            Columns =
+            {
+                new GridViewColumn { CellTemplate = new DataTemplate { VisualTree = selectCheck } },
+                new GridViewColumn { Header = "Name", Width = 240, DisplayMemberBinding = new Binding(nameof(ProcessRow.Name)) },
+                new GridViewColumn { Header = "PID", DisplayMemberBinding = new Binding(nameof(ProcessRow.Pid)) },
+                new GridViewColumn { Header = "CPU", DisplayMemberBinding = new Binding(nameof(ProcessRow.Cpu)) { StringFormat = "{0:0.#}%" } },
+                new GridViewColumn { Header = "RAM", DisplayMemberBinding = new Binding(nameof(ProcessRow.MemoryMb)) { StringFormat = "{0:0.#} MB" } },
+                new GridViewColumn { Header = "Threads", DisplayMemberBinding = new Binding(nameof(ProcessRow.Threads)) },
+            }
+        };
 
         var layout = new DockPanel();
         layout.Children.Add(top);
@@ -585,6 +635,14 @@ public partial class MainWindow : Window
                 LayoutColumn(BottomCpuNameText, BottomCpuDetailsText),
                 LayoutColumn(BottomGpuNameText, BottomGpuVramText),
                 BottomUptimeText)));
+    }
+
+    private static void AddComboItems(ComboBox combo, params (string Tag, string Text)[] items)
+    {
+        foreach (var (tag, text) in items)
+        {
+            combo.Items.Add(new ComboBoxItem { Tag = tag, Content = text });
+        }
     }
 
     private static System.Windows.Shapes.Path CreateGraphPath(Brush stroke) => new() { Stroke = stroke, StrokeThickness = 1.5 };
