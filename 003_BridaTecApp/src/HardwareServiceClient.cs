@@ -78,7 +78,15 @@ public sealed class HardwareServiceClient : IAsyncDisposable
 
     private void ResetConnection()
     {
-        _writer?.Dispose();
+        try
+        {
+            _writer?.Dispose();
+        }
+        catch (IOException)
+        {
+            // The service closed the pipe: there is nothing left to flush.
+        }
+
         _reader?.Dispose();
         _pipe?.Dispose();
         _writer = null;

@@ -81,4 +81,38 @@ public class SensorsTests
         cancellation.Cancel();
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
     }
+
+    [Fact]
+    public async Task ServiceAnswersSeveralClientsAtOnce()
+    {
+        using var provider = new LibreHardwareMonitorProvider();
+        using var cancellation = new CancellationTokenSource();
+        var service = new HardwareService(new SensorMonitor(provider)).RunAsync(MonitoringProfile.Gaming, cancellation.Token);
+        await using var first = new HardwareServiceClient();
+        await using var second = new HardwareServiceClient();
+
+        Assert.True(await first.PingAsync());
+        Assert.True(await second.PingAsync());
+        Assert.True(await first.PingAsync());
+
+        cancellation.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
+    }
+
+    [Fact]
+    public async Task ClientReconnectsWhenTheServiceRestarts()
+    {
+        using var provider = new LibreHardwareMonitorProvider();
+        var monitor = new SensorMonitor(provider);
+        await using var client = new HardwareServiceClient();
+
+        foreach (var run in new[] { 1, 2 })
+        {
+            using var cancellation = new CancellationTokenSource();
+            var service = new HardwareService(monitor).RunAsync(MonitoringProfile.Gaming, cancellation.Token);
+            Assert.True(await client.PingAsync());
+            cancellation.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
+        }
+    }
 }
