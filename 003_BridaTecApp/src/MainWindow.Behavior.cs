@@ -361,6 +361,7 @@ public partial class MainWindow
         SetActiveNavigation(button);
 
         DashboardContent.Visibility = section == "Dashboard" ? Visibility.Visible : Visibility.Collapsed;
+        SectionContent.Visibility = section == "Dashboard" ? Visibility.Collapsed : Visibility.Visible;
         if (section == "Dashboard")
         {
             if (_latestSensorSnapshot is not null)

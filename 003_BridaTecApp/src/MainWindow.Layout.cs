@@ -344,7 +344,6 @@ public partial class MainWindow : Window
         SectionContent.Children.Add(NetworkSection);
         SectionContent.Children.Add(UsersSection);
         SectionContent.Children.Add(SystemInfoSection);
-        SectionContent.Children.Add(DashboardContent);
 
         var sidebar = LayoutColumn(
             DashboardButton, PerformanceButton, ProcessesButton, StorageButton,
@@ -356,7 +355,7 @@ public partial class MainWindow : Window
         DockPanel.SetDock(header, Dock.Top);
         main.Children.Add(titleBar);
         main.Children.Add(header);
-        main.Children.Add(SectionContent);
+        main.Children.Add(new Grid { Children = { SectionContent, DashboardContent } });
 
         AppRootGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         AppRootGrid.ColumnDefinitions.Add(new ColumnDefinition());
