@@ -348,7 +348,7 @@ public partial class MainWindow : Window
                 System.Windows.MessageBox.Show(ex.Message, "BridaTec", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         };
-        window.Closed += (_, _) => { if (!saved) { _currentThemeTag = previousTag; _currentThemePalette = previousPalette.Clone(); ApplyThemeTag(previousTag, false); } };
+        window.Closed += (_, _) => { if (!saved) { _currentThemeTag = previousTag; _currentThemePalette = previousPalette.Clone(); ApplyThemeTag(previousTag, false); ReloadCustomThemeItems(previousTag); } };
         window.Content = root;
         nameBox.SelectAll();
         window.ShowDialog();
