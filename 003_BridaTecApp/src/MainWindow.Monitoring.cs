@@ -151,8 +151,6 @@ public partial class MainWindow
         var ramClock = FindRamClock(readings)?.Value ?? (_fallbackRamClockMhz > 0 ? _fallbackRamClockMhz : null);
         bool polish = _language == "pl-PL";
         string peak = polish ? "Szczyt" : "Peak";
-        string Percent(SensorReading? reading) => reading is null ? "--" : $"{reading.Value:0}%";
-        string Temperature(SensorReading? reading) => reading is null ? "--" : FormatTemperatureSetting(reading.Value);
         string ClockText(SensorReading? reading) => reading is null ? "--" : Clock(reading.Value);
         string Watts(SensorReading? reading) => reading is null ? "--" : $"{reading.Value:0} W";
         string used = ramUsed is null ? "--" : $"{ramUsed.Value:0.0} GB";
@@ -168,7 +166,6 @@ public partial class MainWindow
         CpuTempTop.Text = CpuTempDetail.Text = PerfCpuTempText.Text = PerfSummaryCpuTemp.Text = Temperature(main.CpuTemp);
         CpuClockTop.Text = CpuClockDetail.Text = PerfCpuClockText.Text = ClockText(cpuClock);
         CpuPowerDetail.Text = PerfCpuPowerText.Text = Watts(cpuPower);
-        CpuCoresDetail.Text = $"{Math.Max(1, GetPhysicalCoreCountFromEnvironment())} / {Environment.ProcessorCount}";
         GpuUsageTop.Text = GpuUsageDetail.Text = PerfGpuText.Text = Percent(main.Gpu);
         GpuTempTop.Text = GpuTempDetail.Text = PerfGpuTempText.Text = PerfSummaryGpuTemp.Text = Temperature(main.GpuTemp);
         GpuClockTop.Text = GpuClockDetail.Text = PerfGpuClockText.Text = ClockText(gpuClock);
@@ -206,6 +203,7 @@ public partial class MainWindow
         if (DateTime.UtcNow - _lastHardwareSummaryRefreshUtc >= TimeSpan.FromMinutes(1))
         {
             _lastHardwareSummaryRefreshUtc = DateTime.UtcNow;
+            CpuCoresDetail.Text = $"{Math.Max(1, GetPhysicalCoreCountFromEnvironment())} / {Environment.ProcessorCount}";
             const string windowsKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
             const string biosKey = @"HARDWARE\DESCRIPTION\System\BIOS";
             BottomOsNameText.Text = ReadRegistryString(windowsKey, "ProductName") ?? "Windows";
@@ -234,6 +232,10 @@ public partial class MainWindow
             }
         }
     }
+
+    private static string Percent(SensorReading? reading) => reading is null ? "--" : $"{reading.Value:0}%";
+
+    private string Temperature(SensorReading? reading) => reading is null ? "--" : FormatTemperatureSetting(reading.Value);
 
     // ===== PROCESSES =====
 
