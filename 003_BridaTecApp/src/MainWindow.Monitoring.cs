@@ -188,11 +188,15 @@ public partial class MainWindow
         CpuSparklinePath.Data = MakeSparkline(_cpuHistory);
         GpuSparklinePath.Data = MakeSparkline(_gpuHistory);
         RamSparklinePath.Data = MakeSparkline(_ramHistory);
-        PerfCpuGraph.Data = MakeGraph(_cpuHistory, false);
-        PerfGpuGraph.Data = MakeGraph(_gpuHistory, false);
-        PerfRamGraph.Data = MakeGraph(_ramHistory, false);
-        PerfNetworkGraph.Data = MakeGraph(_networkHistory, true);
-        RefreshActivityGraphRange();
+        // The long graphs read the whole history: draw only those on show (navigation redraws them when shown).
+        if (PerformanceSection.Visibility == Visibility.Visible)
+        {
+            PerfCpuGraph.Data = MakeGraph(_cpuHistory, false);
+            PerfGpuGraph.Data = MakeGraph(_gpuHistory, false);
+            PerfRamGraph.Data = MakeGraph(_ramHistory, false);
+            PerfNetworkGraph.Data = MakeGraph(_networkHistory, true);
+        }
+        if (DashboardContent.Visibility == Visibility.Visible) RefreshActivityGraphRange();
 
         PerfCpuNameText.Text = BottomCpuNameText.Text = cpuName;
         PerfGpuNameText.Text = BottomGpuNameText.Text = gpuName;
