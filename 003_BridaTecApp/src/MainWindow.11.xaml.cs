@@ -80,6 +80,7 @@ namespace BridaTec.App
 
         private async void RefreshSensorsAndNetwork()
         {
+            UpdateLocalizedClock();
             await RefreshSensorsAsync();
 
             bool isActive = IsVisible && WindowState != WindowState.Minimized;

@@ -161,6 +161,7 @@ public partial class MainWindow
             ? "System działa prawidłowo."
             : "Your system is running smoothly.";
         UpdateGreeting();
+        UpdateLocalizedClock();
         UpdateEndSelectedButton();
 
         _loadingLanguage = true;

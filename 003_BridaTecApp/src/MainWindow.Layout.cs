@@ -34,7 +34,7 @@ public partial class MainWindow : Window
     internal TextBlock GreetingStatusText = new();
     internal TextBlock HeaderDateTimeText = new();
     internal Border NotificationButton = new() { Padding = new Thickness(6), Background = Brushes.Transparent };
-    internal Ellipse NotificationDot = new() { Width = 8, Height = 8, Fill = Brushes.OrangeRed };
+    internal Ellipse NotificationDot = new() { Width = 8, Height = 8, Fill = Brushes.OrangeRed, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top };
     internal Border ProfileButton = new() { Padding = new Thickness(6), Background = Brushes.Transparent };
     internal TextBlock ActiveProfileText = new();
     internal Grid SectionContent = new();
@@ -126,7 +126,7 @@ public partial class MainWindow : Window
     internal TextBlock ProcessesTitleText = new();
     internal TextBlock ProcessesDescriptionText = new();
     internal TextBox ProcessSearchBox = new();
-    internal TextBlock ProcessSearchPlaceholder = new() { IsHitTestVisible = false };
+    internal TextBlock ProcessSearchPlaceholder = new() { IsHitTestVisible = false, Foreground = Brushes.Gray };
     internal TextBlock CpuThresholdLabel = new();
     internal ComboBox ProcessThresholdCombo = new();
     internal Button RefreshProcessesButton = new() { Content = "Refresh" };
@@ -263,6 +263,8 @@ public partial class MainWindow : Window
     private void InitializeComponent()
     {
         WindowStyle = WindowStyle.None;
+        SetThemeResource(this, BackgroundProperty, "WindowBackground");
+        SetThemeResource(this, ForegroundProperty, "TextPrimary");
 
         // The code finds these controls with FindName, as it would in a XAML window.
         NameScope.SetNameScope(this, new NameScope());
@@ -317,7 +319,7 @@ public partial class MainWindow : Window
         titleBar.Children.Add(windowButtons);
         titleBar.Children.Add(dragArea);
 
-        NotificationButton.Child = NotificationDot;
+        NotificationButton.Child = new Grid { Children = { new TextBlock { Text = "🔔", FontSize = 16 }, NotificationDot } };
         NotificationButton.MouseLeftButtonDown += NotificationButton_MouseLeftButtonDown;
         ProfileButton.Child = ActiveProfileText;
         ProfileButton.MouseLeftButtonDown += ProfileButton_MouseLeftButtonDown;
@@ -349,6 +351,7 @@ public partial class MainWindow : Window
             DashboardButton, PerformanceButton, ProcessesButton, StorageButton,
             NetworkButton, UsersButton, SystemInfoButton, SettingsButton,
             LayoutRow(ServiceStatusDot, ServiceStatusText));
+        SetThemeResource(sidebar, Panel.BackgroundProperty, "SidebarBackground");
 
         var main = new DockPanel();
         DockPanel.SetDock(titleBar, Dock.Top);
@@ -534,6 +537,16 @@ public partial class MainWindow : Window
         var optimizeDrivesButton = new Button { Content = "Optimize" };
         optimizeDrivesButton.Click += OptimizeDrivesButton_Click;
 
+        var driveBar = new FrameworkElementFactory(typeof(Rectangle));
+        driveBar.SetBinding(WidthProperty, new Binding(nameof(StorageDriveRow.BarWidth)));
+        driveBar.SetValue(HeightProperty, 6.0);
+        driveBar.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Left);
+        driveBar.SetResourceReference(Shape.FillProperty, "Accent");
+        var driveRow = new FrameworkElementFactory(typeof(StackPanel));
+        driveRow.AppendChild(TextRowFactory(nameof(StorageDriveRow.DisplayName), nameof(StorageDriveRow.Details), nameof(StorageDriveRow.UsageText), nameof(StorageDriveRow.PercentText), nameof(StorageDriveRow.FreeText)));
+        driveRow.AppendChild(driveBar);
+        StorageDriveList.ItemTemplate = new DataTemplate { VisualTree = driveRow };
+
         StorageSection.Content = LayoutColumn(
             LayoutRow(refreshStorageButton, optimizeDrivesButton),
             LayoutRow(StorageDriveCountText, StorageTotalCapacityText, StorageTotalFreeText),
@@ -566,6 +579,15 @@ public partial class MainWindow : Window
     {
         RefreshUsersButton.Click += RefreshUsersButton_Click;
 
+        var processRows = new FrameworkElementFactory(typeof(ItemsControl));
+        processRows.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(UserRow.Processes)));
+        processRows.SetValue(ItemsControl.ItemTemplateProperty, new DataTemplate { VisualTree = TextRowFactory(nameof(UserProcessRow.Name), nameof(UserProcessRow.Pid), nameof(UserProcessRow.MemoryText), nameof(UserProcessRow.Threads)) });
+        processRows.SetValue(MarginProperty, new Thickness(16, 0, 0, 8));
+        var userRow = new FrameworkElementFactory(typeof(StackPanel));
+        userRow.AppendChild(TextRowFactory(nameof(UserRow.UserName), nameof(UserRow.StatusText), nameof(UserRow.ProcessCount), nameof(UserRow.MemoryText)));
+        userRow.AppendChild(processRows);
+        UsersList.ItemTemplate = new DataTemplate { VisualTree = userRow };
+
         UsersSection.Content = LayoutColumn(
             LayoutRow(UsersRefreshStatusText, RefreshUsersButton),
             LayoutRow(UsersCountText, UsersProcessCountText, UsersMemoryText),
@@ -587,6 +609,8 @@ public partial class MainWindow : Window
             hardwareText.PreviewMouseRightButtonDown += HardwareText_PreviewMouseRightButtonDown;
         }
 
+        SiStorageList.ItemTemplate = new DataTemplate { VisualTree = TextRowFactory(nameof(SystemInfoDriveRow.Name), nameof(SystemInfoDriveRow.Details), nameof(SystemInfoDriveRow.Capacity)) };
+
         SystemInfoSection.Content = LayoutColumn(
             LayoutRow(copySystemInfoButton, openMsInfoButton, openDeviceManagerButton),
             LayoutColumn(SiComputerText, SiWindowsText, SiBuildText, SiUptimeText),
@@ -607,7 +631,7 @@ public partial class MainWindow : Window
             toggle.Unchecked += ActivitySeriesToggle_Changed;
         }
 
-        var activityGraph = new Grid { Height = 160 };
+        var activityGraph = new Grid { Height = 190 };
         activityGraph.Children.Add(CpuActivityPath);
         activityGraph.Children.Add(GpuActivityPath);
         activityGraph.Children.Add(RamActivityPath);
@@ -650,14 +674,38 @@ public partial class MainWindow : Window
 
     private static StackPanel LayoutRow(params UIElement[] children) => CreateStackPanel(Orientation.Horizontal, children);
 
+    // The children of a row stand this far apart.
+    private static readonly Thickness RowGap = new(0, 0, 12, 0);
+
     private static StackPanel CreateStackPanel(Orientation orientation, UIElement[] children)
     {
         var panel = new StackPanel { Orientation = orientation };
         foreach (var child in children)
         {
+            if (orientation == Orientation.Horizontal && child is FrameworkElement element)
+            {
+                element.Margin = RowGap;
+            }
+
             panel.Children.Add(child);
         }
 
         return panel;
+    }
+
+    // A row template built in code, as the process list's columns are: one text cell for each property, a row gap apart.
+    private static FrameworkElementFactory TextRowFactory(params string[] properties)
+    {
+        var row = new FrameworkElementFactory(typeof(StackPanel));
+        row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+        foreach (var property in properties)
+        {
+            var cell = new FrameworkElementFactory(typeof(TextBlock));
+            cell.SetBinding(TextBlock.TextProperty, new Binding(property));
+            cell.SetValue(MarginProperty, RowGap);
+            row.AppendChild(cell);
+        }
+
+        return row;
     }
 }

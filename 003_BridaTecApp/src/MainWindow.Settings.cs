@@ -153,4 +153,8 @@ public partial class MainWindow
     }
 
     private void RefreshActiveProfileDisplay() => ActiveProfileText.Text = LocalizeLiteral(_activeProfile);
+
+    // The header clock, in the chosen language's culture and the notification centre's format.
+    private void UpdateLocalizedClock() =>
+        HeaderDateTimeText.Text = DateTime.Now.ToString("dd MMM yyyy  HH:mm", CultureInfo.GetCultureInfo(_language));
 }
