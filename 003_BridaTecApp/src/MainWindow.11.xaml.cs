@@ -90,8 +90,9 @@ namespace BridaTec.App
             bool performanceVisible = isActive
                 && PerformanceSection != null
                 && PerformanceSection.Visibility == Visibility.Visible;
+            bool dashboardVisible = isActive && DashboardContent.Visibility == Visibility.Visible;
 
-            if (networkVisible | performanceVisible)
+            if (networkVisible | performanceVisible | dashboardVisible)
             {
                 RefreshNetwork();
             }
