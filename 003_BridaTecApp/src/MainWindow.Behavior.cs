@@ -411,18 +411,26 @@ public partial class MainWindow
         }
     }
 
+    // The registry's ProductName still says Windows 10 on Windows 11: the build number tells them apart.
+    private static string WindowsProductName(string? build)
+    {
+        string name = ReadRegistryString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName") ?? "Windows";
+        if (int.TryParse(build, out int buildNumber) && buildNumber >= 22000)
+        {
+            name = name.Replace("Windows 10", "Windows 11", StringComparison.OrdinalIgnoreCase);
+        }
+
+        return name;
+    }
+
     private void RefreshSystemInfo()
     {
         _lastSystemInfoRefreshUtc = DateTime.UtcNow;
         try
         {
-            string name = ReadRegistryString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName") ?? "Windows";
             string? display = ReadRegistryString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "DisplayVersion");
             string? build = ReadRegistryString(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber") ?? Environment.OSVersion.Version.Build.ToString();
-            if (int.TryParse(build, out int buildNumber) && buildNumber >= 22000)
-            {
-                name = name.Replace("Windows 10", "Windows 11", StringComparison.OrdinalIgnoreCase);
-            }
+            string name = WindowsProductName(build);
 
             SetText("SiComputerText", $"{(_language == "pl-PL" ? "Komputer" : "Computer")}: {Environment.MachineName}");
             SetText("SiWindowsText", $"Windows: {name}{(string.IsNullOrWhiteSpace(display) ? "" : $" {display}")}");

@@ -210,8 +210,9 @@ public partial class MainWindow
             CpuCoresDetail.Text = $"{Math.Max(1, GetPhysicalCoreCountFromEnvironment())} / {Environment.ProcessorCount}";
             const string windowsKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
             const string biosKey = @"HARDWARE\DESCRIPTION\System\BIOS";
-            BottomOsNameText.Text = ReadRegistryString(windowsKey, "ProductName") ?? "Windows";
-            BottomOsVersionText.Text = $"{ReadRegistryString(windowsKey, "DisplayVersion")} ({(polish ? "kompilacja" : "build")} {ReadRegistryString(windowsKey, "CurrentBuildNumber") ?? Environment.OSVersion.Version.Build.ToString()})".Trim();
+            string build = ReadRegistryString(windowsKey, "CurrentBuildNumber") ?? Environment.OSVersion.Version.Build.ToString();
+            BottomOsNameText.Text = WindowsProductName(build);
+            BottomOsVersionText.Text = $"{ReadRegistryString(windowsKey, "DisplayVersion")} ({(polish ? "kompilacja" : "build")} {build})".Trim();
             BottomMotherboardText.Text = CleanBoardName(ReadRegistryString(biosKey, "BaseBoardManufacturer"), ReadRegistryString(biosKey, "BaseBoardProduct"));
             BottomCpuDetailsText.Text = $"{(polish ? "Rdzenie / wątki" : "Cores / threads")}: {CpuCoresDetail.Text}";
         }
