@@ -662,6 +662,9 @@ public partial class MainWindow
             5.0,
             interval,
             " s");
+        // The interval slider offers only the settings combo's intervals.
+        monitorSlider.Ticks = new System.Windows.Media.DoubleCollection(PollingIntervalCombo.Items.OfType<ComboBoxItem>()
+            .Select(item => double.Parse((string)item.Tag, CultureInfo.InvariantCulture)));
 
         Slider refreshSlider = editor.AddSlider(
             _language == "pl-PL" ? "Odświeżanie procesów" : "Process refresh",
