@@ -165,10 +165,7 @@ public partial class MainWindow
             _activeProfile = "Default Profile";
         }
 
-        if (FindName("ActiveProfileText") is TextBlock active)
-        {
-            active.Text = _activeProfile;
-        }
+        RefreshActiveProfileDisplay();
     }
 
     private void EnsureBuiltInProfiles()
@@ -512,10 +509,7 @@ public partial class MainWindow
             _activeProfile = name;
             root?.SetValue("ActiveProfile", name);
 
-            if (FindName("ActiveProfileText") is TextBlock active)
-            {
-                active.Text = name;
-            }
+            RefreshActiveProfileDisplay();
             PersistCurrentSettings();
             AddNotification(
                 _language == "pl-PL" ? "Profil zastosowany" : "Profile applied",

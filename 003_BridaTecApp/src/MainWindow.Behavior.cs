@@ -162,6 +162,7 @@ public partial class MainWindow
             : "Your system is running smoothly.";
         UpdateGreeting();
         UpdateLocalizedClock();
+        RefreshActiveProfileDisplay();
         UpdateEndSelectedButton();
 
         _loadingLanguage = true;

@@ -108,8 +108,8 @@ public partial class MainWindow : Window
     internal TextBlock OverlayOpacityValueText = new();
     internal Slider OverlayOpacitySlider = new() { Minimum = 55, Maximum = 100 };
     internal CheckBox StartWithWindowsCheck = new() { Content = "Start with Windows" };
-    internal CheckBox StartMinimizedCheck = new() { Content = "Start minimized" };
-    internal CheckBox MinimizeToTrayCheck = new() { Content = "Minimize to tray" };
+    internal CheckBox StartMinimizedCheck = new() { Content = "Start Minimised" };
+    internal CheckBox MinimizeToTrayCheck = new() { Content = "Minimize To Tray" };
     internal ComboBox CloseBehaviourCombo = new();
     internal ComboBox TemperatureUnitCombo = new();
     internal ComboBox DataRateUnitCombo = new();
