@@ -135,7 +135,7 @@ public partial class MainWindow
     {
         color = Colors.Transparent;
         hex = "#" + (text ?? "").Trim().TrimStart('#').ToUpperInvariant();
-        if (hex.Length is not (7 or 9) || !uint.TryParse(hex.AsSpan(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _))
+        if (hex.Length is not (7 or 9) || !hex.Skip(1).All(char.IsAsciiHexDigit))
             return false;
         color = (Color)ColorConverter.ConvertFromString(hex);
         return true;
