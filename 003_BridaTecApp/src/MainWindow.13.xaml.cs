@@ -163,7 +163,6 @@ public partial class MainWindow : Window
                     var firstSampleSeen = now - _fpsLastSampleAtUtc > TimeSpan.FromSeconds(3);
                     queue.Enqueue(new FpsSample(now, ms));
                     _fpsLastSampleAtUtc = now;
-                    _fpsLastSamplePid = pid;
                     if (firstSampleSeen)
                         Dispatcher.BeginInvoke(new Action(UpdateFpsSupportStatus), DispatcherPriority.Background);
                     while (queue.Count > 0 && now - queue.Peek().TimestampUtc > TimeSpan.FromSeconds(8))
