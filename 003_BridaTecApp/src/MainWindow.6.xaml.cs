@@ -102,7 +102,7 @@ public partial class MainWindow
         var iconPath = System.IO.Path.Combine(directory, "BridaTecHelmet.ico");
         try
         {
-            if (!File.Exists(iconPath) || new FileInfo(iconPath).Length != HelmetIconBytes.Length)
+            if (!File.Exists(iconPath) || !File.ReadAllBytes(iconPath).AsSpan().SequenceEqual(HelmetIconBytes))
             {
                 File.WriteAllBytes(iconPath, HelmetIconBytes);
             }
