@@ -49,6 +49,12 @@ public sealed class HardwareServiceClient : IAsyncDisposable
                 {
                     ResetConnection();
                 }
+                catch (OperationCanceledException)
+                {
+                    // The reply to a command already written may still come: drop the pipe, so the next command can't read it.
+                    ResetConnection();
+                    throw;
+                }
             }
         }
         finally

@@ -1,3 +1,4 @@
+using System.IO.Pipes;
 using BridaTec.App;
 using BridaTec.Core;
 using BridaTec.Sensors;
@@ -79,6 +80,45 @@ public class SensorsTests
         Assert.InRange(cpuLoad.Value, 0, 100);
 
         cancellation.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
+    }
+
+    [Fact]
+    public async Task ClientDropsTheLateReplyOfACancelledRequest()
+    {
+        using var cancellation = new CancellationTokenSource();
+        using var stop = new CancellationTokenSource();
+        // A service that answers each command only after cancelling the client's request.
+        var service = Task.Run(async () =>
+        {
+            while (true)
+            {
+                await using var pipe = new NamedPipeServerStream(
+                    HardwareServiceProtocol.PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                await pipe.WaitForConnectionAsync(stop.Token);
+                using var reader = new StreamReader(pipe);
+                await using var writer = new StreamWriter(pipe) { AutoFlush = true };
+                try
+                {
+                    while (await reader.ReadLineAsync(stop.Token) is { } command)
+                    {
+                        cancellation.Cancel();
+                        await writer.WriteLineAsync(command == HardwareServiceProtocol.PingCommand
+                            ? HardwareServiceProtocol.PongResponse
+                            : HardwareServiceProtocol.NoSnapshotResponse);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        });
+        await using var client = new HardwareServiceClient();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.PingAsync(cancellation.Token));
+        Assert.Null(await client.GetSnapshotAsync());
+
+        stop.Cancel();
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service);
     }
 
