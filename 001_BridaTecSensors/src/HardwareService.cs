@@ -9,8 +9,21 @@ public sealed class HardwareService(SensorMonitor monitor)
 {
     private SensorSnapshot? _latest;
 
-    public Task RunAsync(MonitoringProfile profile, CancellationToken cancellationToken) =>
-        Task.WhenAll(WatchAsync(profile, cancellationToken), ServeAsync(cancellationToken));
+    public async Task RunAsync(MonitoringProfile profile, CancellationToken cancellationToken)
+    {
+        using var serving = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var serve = ServeAsync(serving.Token);
+        try
+        {
+            await WatchAsync(profile, cancellationToken);
+        }
+        finally
+        {
+            // Without new snapshots there is nothing to serve: stop, and let the monitor's end or failure surface.
+            serving.Cancel();
+            await serve.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+        }
+    }
 
     private async Task WatchAsync(MonitoringProfile profile, CancellationToken cancellationToken)
     {

@@ -84,6 +84,17 @@ public class SensorsTests
     }
 
     [Fact]
+    public async Task ServiceStopsWhenTheMonitorFails()
+    {
+        var provider = new LibreHardwareMonitorProvider();
+        provider.Dispose();
+
+        var service = new HardwareService(new SensorMonitor(provider)).RunAsync(MonitoringProfile.Gaming, CancellationToken.None);
+
+        await Assert.ThrowsAsync<ObjectDisposedException>(() => service.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
     public async Task ClientDropsTheLateReplyOfACancelledRequest()
     {
         using var cancellation = new CancellationTokenSource();
