@@ -72,7 +72,7 @@ public partial class MainWindow
 
         foreach (var button in buttons)
         {
-            button.Background = Brushes.Transparent;
+            button.Background = Equals(button.Tag, section) ? ThemeBrush("SelectedBackground") : Brushes.Transparent;
         }
     }
 
