@@ -174,7 +174,7 @@ public partial class MainWindow : Window
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition());
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
-                grid.Children.Add(new Border { Background = notification.Kind == "Warning" ? mt.ThemeBrush("Warning") : mt.ThemeBrush("Accent"), CornerRadius = new CornerRadius(3), Margin = new Thickness(0, 1, 12, 1) });
+                grid.Children.Add(new Border { Background = notification.Kind == "Warning" ? mt.ThemeBrush("Warning") : mt.ThemeBrush("Accent"), CornerRadius = new CornerRadius(3), Margin = new Thickness(0, 1, 0, 1) });
                 var text = new StackPanel { Margin = new Thickness(14, 0, 6, 0) };
                 Grid.SetColumn(text, 1);
                 text.Children.Add(new TextBlock { Text = notification.Title, FontSize = 14, FontWeight = FontWeights.SemiBold, Foreground = mt.ThemeBrush("TextPrimary") });
