@@ -425,7 +425,7 @@ public partial class MainWindow : Window
             red.Value = next.R;
             green.Value = next.G;
             blue.Value = next.B;
-            hexBox.Text = $"#{next.R:X2}{next.G:X2}{next.B:X2}";
+            hexBox.Text = next.A == 255 ? $"#{next.R:X2}{next.G:X2}{next.B:X2}" : $"#{next.A:X2}{next.R:X2}{next.G:X2}{next.B:X2}";
             preview.Background = new SolidColorBrush(next);
             foreach (var pair in sliders)
                 pair.Value.Text = ((int)pair.Slider.Value).ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -435,7 +435,7 @@ public partial class MainWindow : Window
         void SyncFromSliders(object? sender, RoutedPropertyChangedEventArgs<double> e)
         {
             if (updating) return;
-            SyncFromColor(Color.FromRgb((byte)red.Value, (byte)green.Value, (byte)blue.Value));
+            SyncFromColor(Color.FromArgb(((SolidColorBrush)preview.Background).Color.A, (byte)red.Value, (byte)green.Value, (byte)blue.Value));
         }
 
         void SyncFromHex(object? sender, TextChangedEventArgs e)
