@@ -531,8 +531,8 @@ public partial class MainWindow
             pl ? "BRIDATEC — INFORMACJE O SYSTEMIE" : "BRIDATEC SYSTEM INFORMATION",
             GetText("SiComputerText"), GetText("SiWindowsText"), GetText("SiBuildText"), GetText("SiUptimeText"),
             GetText("SiBoardText"), GetText("SiBiosVendorText"), GetText("SiBiosVersionText"),
-            "CPU: " + GetText("SiCpuNameText"), GetText("SiCpuCoresText"), GetText("SiCpuClockText"),
-            "GPU: " + GetText("SiGpuNameText"), GetText("SiGpuVramText"), GetText("SiGpuClockText"),
+            GetText("SiCpuNameText") is var cpuName && cpuName.StartsWith("CPU: ") ? cpuName : "CPU: " + cpuName, GetText("SiCpuCoresText"), GetText("SiCpuClockText"),
+            GetText("SiGpuNameText") is var gpuName && gpuName.StartsWith("GPU: ") ? gpuName : "GPU: " + gpuName, GetText("SiGpuVramText"), GetText("SiGpuClockText"),
             "RAM: " + GetText("SiRamTotalText"), GetText("SiRamUsedText"), GetText("SiRamClockText"),
             GetText("SiNetworkAdapterText"), GetText("SiNetworkTypeText"), GetText("SiNetworkSpeedText"),
             pl ? "Dyski:" : "Storage:", string.Join(Environment.NewLine, drives.Select(d => $"  {d.Name}: {d.Details} — {d.Capacity}"))
