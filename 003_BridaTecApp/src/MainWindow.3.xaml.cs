@@ -145,7 +145,8 @@ public partial class MainWindow
 
             _activeProfile = root?.GetValue("ActiveProfile")?.ToString() ?? "Default Profile";
 
-            if (root?.OpenSubKey("Default Profile") == null)
+            using RegistryKey? defaultProfile = root?.OpenSubKey("Default Profile");
+            if (defaultProfile == null)
             {
                 SaveProfile("Default Profile");
             }
