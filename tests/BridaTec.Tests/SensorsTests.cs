@@ -99,7 +99,9 @@ public class SensorsTests
     {
         using var cancellation = new CancellationTokenSource();
         using var stop = new CancellationTokenSource();
-        // A service that answers each command only after cancelling the client's request.
+        var received = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var reply = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        // A service that answers only once it is told to, after the client has given up its first request.
         var service = Task.Run(async () =>
         {
             while (true)
@@ -107,13 +109,14 @@ public class SensorsTests
                 await using var pipe = new NamedPipeServerStream(
                     HardwareServiceProtocol.PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 await pipe.WaitForConnectionAsync(stop.Token);
-                using var reader = new StreamReader(pipe);
-                await using var writer = new StreamWriter(pipe) { AutoFlush = true };
                 try
                 {
+                    using var reader = new StreamReader(pipe);
+                    await using var writer = new StreamWriter(pipe) { AutoFlush = true };
                     while (await reader.ReadLineAsync(stop.Token) is { } command)
                     {
-                        cancellation.Cancel();
+                        received.TrySetResult();
+                        await reply.Task;
                         await writer.WriteLineAsync(command == HardwareServiceProtocol.PingCommand
                             ? HardwareServiceProtocol.PongResponse
                             : HardwareServiceProtocol.NoSnapshotResponse);
@@ -126,7 +129,11 @@ public class SensorsTests
         });
         await using var client = new HardwareServiceClient();
 
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.PingAsync(cancellation.Token));
+        var ping = client.PingAsync(cancellation.Token);
+        await received.Task;
+        cancellation.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => ping);
+        reply.SetResult();
         Assert.Null(await client.GetSnapshotAsync());
 
         stop.Cancel();
