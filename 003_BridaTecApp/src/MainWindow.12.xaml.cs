@@ -71,7 +71,7 @@ public partial class MainWindow : Window
         internal void Delete_Click(object sender, RoutedEventArgs e) { var p = SelectedProfile(); if (p is null || IsBuiltInProfile(p)) return; var title = owner._language == "pl-PL" ? "Usuń profil" : "Delete profile"; var body = owner._language == "pl-PL" ? $"Czy na pewno chcesz usunąć profil „{p}”? Tej operacji nie można cofnąć." : $"Delete profile '{p}'? This cannot be undone."; if (!owner.ShowSysConfirm(title, body, owner._language == "pl-PL" ? "Usuń" : "Delete", owner._language == "pl-PL" ? "Anuluj" : "Cancel")) return; owner.DeleteProfile(p); Reload(null); }
     }
 
-    private sealed partial class av
+    private sealed partial class ThemeEditorState
     {
         public Window window = null!;
         public ThemePalette working = null!;
@@ -142,55 +142,55 @@ public partial class MainWindow : Window
     private sealed class NotificationEntryState
     {
         public AppNotification notification = null!;
-        public an center = null!;
-        internal void Dismiss_Click(object sender, RoutedEventArgs e) { center.mt._notifications.Remove(notification); center.mt.SaveNotifications(); center.mt.UpdateNotificationIndicator(); center.Render(); }
+        public NotificationCenterState center = null!;
+        internal void Dismiss_Click(object sender, RoutedEventArgs e) { center.owner._notifications.Remove(notification); center.owner.SaveNotifications(); center.owner.UpdateNotificationIndicator(); center.Render(); }
     }
-    private sealed partial class an
+    private sealed partial class NotificationCenterState
     {
-        public MainWindow mt = null!;
+        public MainWindow owner = null!;
         public StackPanel stack = null!;
         public Button clear = null!;
         public bool polish;
         internal void Render()
         {
             stack.Children.Clear();
-            if (mt._notifications.Count == 0)
+            if (owner._notifications.Count == 0)
             {
-                var empty = new Border { Background = mt.ThemeBrush("PanelAltBackground"), BorderBrush = mt.ThemeBrush("PanelBorder"), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(9), Padding = new Thickness(22), Margin = new Thickness(0, 4, 0, 0) };
+                var empty = new Border { Background = owner.ThemeBrush("PanelAltBackground"), BorderBrush = owner.ThemeBrush("PanelBorder"), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(9), Padding = new Thickness(22), Margin = new Thickness(0, 4, 0, 0) };
                 var content = new StackPanel { HorizontalAlignment = System.Windows.HorizontalAlignment.Center };
-                content.Children.Add(new TextBlock { Text = "✓", FontSize = 28, Foreground = mt.ThemeBrush("Accent"), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
-                content.Children.Add(new TextBlock { Text = polish ? "Wszystko przeczytane" : "You're all caught up", FontSize = 15, FontWeight = FontWeights.SemiBold, Foreground = mt.ThemeBrush("TextPrimary"), Margin = new Thickness(0, 8, 0, 2), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
-                content.Children.Add(new TextBlock { Text = polish ? "Nowe alerty BridaTec pojawią się tutaj." : "New BridaTec alerts will appear here.", FontSize = 12, Foreground = mt.ThemeBrush("TextSecondary"), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
+                content.Children.Add(new TextBlock { Text = "✓", FontSize = 28, Foreground = owner.ThemeBrush("Accent"), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
+                content.Children.Add(new TextBlock { Text = polish ? "Wszystko przeczytane" : "You're all caught up", FontSize = 15, FontWeight = FontWeights.SemiBold, Foreground = owner.ThemeBrush("TextPrimary"), Margin = new Thickness(0, 8, 0, 2), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
+                content.Children.Add(new TextBlock { Text = polish ? "Nowe alerty BridaTec pojawią się tutaj." : "New BridaTec alerts will appear here.", FontSize = 12, Foreground = owner.ThemeBrush("TextSecondary"), HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
                 empty.Child = content;
                 stack.Children.Add(empty);
                 clear.IsEnabled = false;
                 return;
             }
             clear.IsEnabled = true;
-            foreach (var notification in mt._notifications.ToList())
+            foreach (var notification in owner._notifications.ToList())
             {
-                var toast = new Border { Background = mt.ThemeBrush("PanelAltBackground"), BorderBrush = mt.ThemeBrush("PanelBorder"), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(9), Padding = new Thickness(15), Margin = new Thickness(0, 0, 0, 10) };
+                var toast = new Border { Background = owner.ThemeBrush("PanelAltBackground"), BorderBrush = owner.ThemeBrush("PanelBorder"), BorderThickness = new Thickness(1), CornerRadius = new CornerRadius(9), Padding = new Thickness(15), Margin = new Thickness(0, 0, 0, 10) };
                 var grid = new Grid();
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition());
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
-                grid.Children.Add(new Border { Background = notification.Kind == "Warning" ? mt.ThemeBrush("Warning") : mt.ThemeBrush("Accent"), CornerRadius = new CornerRadius(3), Margin = new Thickness(0, 1, 0, 1) });
+                grid.Children.Add(new Border { Background = notification.Kind == "Warning" ? owner.ThemeBrush("Warning") : owner.ThemeBrush("Accent"), CornerRadius = new CornerRadius(3), Margin = new Thickness(0, 1, 0, 1) });
                 var text = new StackPanel { Margin = new Thickness(14, 0, 6, 0) };
                 Grid.SetColumn(text, 1);
-                text.Children.Add(new TextBlock { Text = notification.Title, FontSize = 14, FontWeight = FontWeights.SemiBold, Foreground = mt.ThemeBrush("TextPrimary") });
-                text.Children.Add(new TextBlock { Text = notification.Message, TextWrapping = TextWrapping.Wrap, Foreground = mt.ThemeBrush("TextSecondary"), Margin = new Thickness(0, 5, 0, 6) });
+                text.Children.Add(new TextBlock { Text = notification.Title, FontSize = 14, FontWeight = FontWeights.SemiBold, Foreground = owner.ThemeBrush("TextPrimary") });
+                text.Children.Add(new TextBlock { Text = notification.Message, TextWrapping = TextWrapping.Wrap, Foreground = owner.ThemeBrush("TextSecondary"), Margin = new Thickness(0, 5, 0, 6) });
                 var culture = polish ? CultureInfo.GetCultureInfo("pl-PL") : CultureInfo.GetCultureInfo("en-GB");
-                text.Children.Add(new TextBlock { Text = notification.Time.ToString("dd MMM yyyy  HH:mm", culture), FontSize = 11, Foreground = mt.ThemeBrush("TextMuted") });
+                text.Children.Add(new TextBlock { Text = notification.Time.ToString("dd MMM yyyy  HH:mm", culture), FontSize = 11, Foreground = owner.ThemeBrush("TextMuted") });
                 grid.Children.Add(text);
-                var close = new Button { Content = "×", Width = 28, Height = 28, FontSize = 18, Padding = new Thickness(0), Foreground = mt.ThemeBrush("TextSecondary"), Background = System.Windows.Media.Brushes.Transparent, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, VerticalAlignment = VerticalAlignment.Top, ToolTip = polish ? "Usuń powiadomienie" : "Dismiss notification" };
-                close.Click += (_, _) => { mt._notifications.Remove(notification); mt.SaveNotifications(); mt.UpdateNotificationIndicator(); Render(); };
+                var close = new Button { Content = "×", Width = 28, Height = 28, FontSize = 18, Padding = new Thickness(0), Foreground = owner.ThemeBrush("TextSecondary"), Background = System.Windows.Media.Brushes.Transparent, BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand, VerticalAlignment = VerticalAlignment.Top, ToolTip = polish ? "Usuń powiadomienie" : "Dismiss notification" };
+                close.Click += (_, _) => { owner._notifications.Remove(notification); owner.SaveNotifications(); owner.UpdateNotificationIndicator(); Render(); };
                 Grid.SetColumn(close, 2);
                 grid.Children.Add(close);
                 toast.Child = grid;
                 stack.Children.Add(toast);
             }
         }
-        internal void ClearAll_Click(object sender, RoutedEventArgs e) { mt._notifications.Clear(); mt.SaveNotifications(); mt.UpdateNotificationIndicator(); Render(); }
-        internal void Window_Closed(object sender, EventArgs e) => mt._refreshNotificationsView = null;
+        internal void ClearAll_Click(object sender, RoutedEventArgs e) { owner._notifications.Clear(); owner.SaveNotifications(); owner.UpdateNotificationIndicator(); Render(); }
+        internal void Window_Closed(object sender, EventArgs e) => owner._refreshNotificationsView = null;
     }
 }

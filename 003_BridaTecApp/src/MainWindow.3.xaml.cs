@@ -94,7 +94,7 @@ public partial class MainWindow
 
         StackPanel stack = new();
 
-        var center = new an { mt = this, stack = stack, clear = clear, polish = polish };
+        var center = new NotificationCenterState { owner = this, stack = stack, clear = clear, polish = polish };
         void Render() => center.Render();
 
         clear.Click += (_, _) =>
