@@ -23,19 +23,19 @@ public partial class MainWindow : Window
         public StackPanel panel = null!;
         public MainWindow owner = null!;
         public RegistryKey key = null!;
-        public TextBox desc = null!;
-        public Slider monitorS = null!;
-        public Slider procS = null!;
-        public Slider cpuS = null!;
-        public Slider gpuS = null!;
-        public Slider ramS = null!;
-        public CheckBox alertsC = null!;
+        public TextBox descriptionBox = null!;
+        public Slider monitorSlider = null!;
+        public Slider refreshSlider = null!;
+        public Slider cpuSlider = null!;
+        public Slider gpuSlider = null!;
+        public Slider ramSlider = null!;
+        public CheckBox alertsCheck = null!;
         public bool saved;
         internal void Close_Click(object sender, RoutedEventArgs e) => window.Close();
         internal TextBox AddTextField(string title, string value) { panel.Children.Add(new TextBlock { Text = title, Foreground = owner.ThemeBrush("TextPrimary"), FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 8, 0, 5) }); var box = new TextBox { Text = value, Height = 36, Padding = new Thickness(10, 7, 10, 7), Foreground = owner.ThemeBrush("TextPrimary"), Background = owner.ThemeBrush("InputBackground"), BorderBrush = owner.ThemeBrush("BorderStrong"), BorderThickness = new Thickness(1) }; panel.Children.Add(box); return box; }
         internal Slider AddSlider(string title, double min, double max, double value, string suffix) { var row = new Grid { Margin = new Thickness(0, 14, 0, 4) }; row.ColumnDefinitions.Add(new ColumnDefinition()); row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto }); var label = new TextBlock { Text = title, Foreground = owner.ThemeBrush("TextPrimary"), FontWeight = FontWeights.SemiBold }; var val = new TextBlock { Foreground = owner.ThemeBrush("Accent") }; Grid.SetColumn(val, 1); row.Children.Add(label); row.Children.Add(val); panel.Children.Add(row); var slider = new Slider { Minimum = min, Maximum = max, Value = Math.Clamp(value, min, max), TickFrequency = min < 2 ? .25 : 1, IsSnapToTickEnabled = true, Height = 28 }; val.Text = $"{slider.Value:0.##}{suffix}"; slider.ValueChanged += (_, e) => val.Text = $"{e.NewValue:0.##}{suffix}"; panel.Children.Add(slider); return slider; }
         internal void Cancel_Click(object sender, RoutedEventArgs e) => window.Close();
-        internal void Save() { key.SetValue("Description", desc.Text.Trim()); key.SetValue("MonitoringInterval", monitorS.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("ProcessRefreshSeconds", procS.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("CpuAlert", cpuS.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("GpuAlert", gpuS.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("RamAlert", ramS.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("HardwareAlerts", (alertsC.IsChecked == true).ToString()); saved = true; window.DialogResult = true; }
+        internal void Save() { key.SetValue("Description", descriptionBox.Text.Trim()); key.SetValue("MonitoringInterval", monitorSlider.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("ProcessRefreshSeconds", refreshSlider.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("CpuAlert", cpuSlider.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("GpuAlert", gpuSlider.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("RamAlert", ramSlider.Value.ToString(CultureInfo.InvariantCulture)); key.SetValue("HardwareAlerts", (alertsCheck.IsChecked == true).ToString()); saved = true; window.DialogResult = true; }
         internal void Save_Click(object sender, RoutedEventArgs e) => Save();
         internal void Window_KeyDown(object sender, KeyEventArgs e) { if (e.Key == Key.Enter && !Keyboard.Modifiers.HasFlag(ModifierKeys.Shift)) { e.Handled = true; Save(); return; } if (e.Key == Key.Escape) { e.Handled = true; window.Close(); } }
     }

@@ -98,17 +98,17 @@ public partial class MainWindow : Window
         Grid.SetRow(actions, 3);
         root.Children.Add(actions);
 
-        var st = new ProfileManagerState { window = window, list = list, apply = apply, edit = edit, duplicate = duplicate, rename = rename, delete = delete, owner = this };
-        list.SelectionChanged += st.List_SelectionChanged;
-        list.MouseDoubleClick += st.List_MouseDoubleClick;
-        apply.Click += st.Apply_Click;
-        create.Click += st.Create_Click;
-        edit.Click += st.Edit_Click;
-        duplicate.Click += st.Duplicate_Click;
-        rename.Click += st.Rename_Click;
-        delete.Click += st.Delete_Click;
+        var state = new ProfileManagerState { window = window, list = list, apply = apply, edit = edit, duplicate = duplicate, rename = rename, delete = delete, owner = this };
+        list.SelectionChanged += state.List_SelectionChanged;
+        list.MouseDoubleClick += state.List_MouseDoubleClick;
+        apply.Click += state.Apply_Click;
+        create.Click += state.Create_Click;
+        edit.Click += state.Edit_Click;
+        duplicate.Click += state.Duplicate_Click;
+        rename.Click += state.Rename_Click;
+        delete.Click += state.Delete_Click;
 
-        st.Reload();
+        state.Reload();
         window.Content = root;
         window.ShowDialog();
     }

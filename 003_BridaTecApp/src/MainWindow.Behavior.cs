@@ -317,9 +317,9 @@ public partial class MainWindow
     private void UpdateGreeting()
     {
         int hour = DateTime.Now.Hour;
-        string base_ = hour < 12 ? T("GreetingMorning") : hour < 18 ? T("GreetingAfternoon") : T("GreetingEvening");
+        string greeting = hour < 12 ? T("GreetingMorning") : hour < 18 ? T("GreetingAfternoon") : T("GreetingEvening");
         string name = Environment.UserName;
-        GreetingText.Text = string.IsNullOrWhiteSpace(name) ? $"{base_}." : $"{base_}, {name}.";
+        GreetingText.Text = string.IsNullOrWhiteSpace(name) ? $"{greeting}." : $"{greeting}, {name}.";
     }
 
     private void SetActiveNavigation(Button activeButton)

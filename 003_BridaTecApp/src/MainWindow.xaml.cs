@@ -216,9 +216,9 @@ namespace BridaTec.App
                 var elapsedSeconds = Math.Max(0.100, (now - _networkPreviousSample).TotalSeconds);
                 var received = adapter.Stats.BytesReceived;
                 var sent = adapter.Stats.BytesSent;
-                var sameAdapter = !string.Equals(_networkAdapterId, adapter.Adapter.Id, StringComparison.Ordinal);
-                var downloadBytesPerSecond = !sameAdapter && _networkPreviousReceived > 0 ? Math.Max(0, (received - _networkPreviousReceived) / elapsedSeconds) : 0;
-                var uploadBytesPerSecond = !sameAdapter && _networkPreviousSent > 0 ? Math.Max(0, (sent - _networkPreviousSent) / elapsedSeconds) : 0;
+                var adapterChanged = !string.Equals(_networkAdapterId, adapter.Adapter.Id, StringComparison.Ordinal);
+                var downloadBytesPerSecond = !adapterChanged && _networkPreviousReceived > 0 ? Math.Max(0, (received - _networkPreviousReceived) / elapsedSeconds) : 0;
+                var uploadBytesPerSecond = !adapterChanged && _networkPreviousSent > 0 ? Math.Max(0, (sent - _networkPreviousSent) / elapsedSeconds) : 0;
                 _networkAdapterId = adapter.Adapter.Id;
                 _networkPreviousReceived = received;
                 _networkPreviousSent = sent;
