@@ -26,8 +26,7 @@ public sealed class SensorMonitor
 
         while (await timer.WaitForNextTickAsync(cancellationToken))
         {
-            var snapshot = provider.Capture();
-            yield return snapshot;
+            yield return provider.Capture();
         }
     }
 }

@@ -32,7 +32,7 @@ public partial class MainWindow : Window
                 var total = drive.TotalSize;
                 var free  = drive.AvailableFreeSpace;
                 var used  = Math.Max(0L, total - free);
-                var pct   = total > 0 ? (double)used * 100.0 / total : 0;
+                var pct   = total > 0 ? used * 100.0 / total : 0;
 
                 var volumeLabel = string.IsNullOrWhiteSpace(drive.VolumeLabel)
                     ? LocalizeLiteral("Local Disk")

@@ -162,7 +162,7 @@ public partial class MainWindow : Window
 
                 if (metric == "temperature")
                 {
-                    valueText = FormatTemperatureSetting((float)value.Value);
+                    valueText = FormatTemperatureSetting(value.Value);
                 }
                 else
                 {

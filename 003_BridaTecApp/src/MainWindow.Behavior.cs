@@ -132,7 +132,7 @@ public partial class MainWindow
         NavProcessesText.Text = T("Processes");
         NavStorageText.Text = T("Storage");
         NavNetworkText.Text = T("Network");
-        ((TextBlock)FindName("NavUsersText")).Text = T("Users");
+        NavUsersText.Text = T("Users");
         NavSystemInfoText.Text = T("SystemInfo");
         NavSettingsText.Text = T("Settings");
 
@@ -324,7 +324,7 @@ public partial class MainWindow
 
     private void SetActiveNavigation(Button activeButton)
     {
-        foreach (var button in new[] { DashboardButton, PerformanceButton, ProcessesButton, StorageButton, NetworkButton, (Button)FindName("UsersButton"), SystemInfoButton, SettingsButton })
+        foreach (var button in new[] { DashboardButton, PerformanceButton, ProcessesButton, StorageButton, NetworkButton, UsersButton, SystemInfoButton, SettingsButton })
         {
             button.Style = (Style)FindResource("NavButtonStyle");
         }
@@ -378,8 +378,8 @@ public partial class MainWindow
         ProcessesSection.Visibility = section == "Processes" ? Visibility.Visible : Visibility.Collapsed;
         StorageSection.Visibility = section == "Storage" ? Visibility.Visible : Visibility.Collapsed;
         NetworkSection.Visibility = section == "Network" ? Visibility.Visible : Visibility.Collapsed;
-        ((ScrollViewer)FindName("UsersSection")).Visibility = section == "Users" ? Visibility.Visible : Visibility.Collapsed;
-        ((ScrollViewer)FindName("SystemInfoSection")).Visibility = section == "SystemInfo" ? Visibility.Visible : Visibility.Collapsed;
+        UsersSection.Visibility = section == "Users" ? Visibility.Visible : Visibility.Collapsed;
+        SystemInfoSection.Visibility = section == "SystemInfo" ? Visibility.Visible : Visibility.Collapsed;
         SettingsSection.Visibility = section == "Settings" ? Visibility.Visible : Visibility.Collapsed;
 
         if (section == "Performance")
@@ -505,7 +505,7 @@ public partial class MainWindow
                 }
                 catch { }
             }
-            ((ItemsControl)FindName("SiStorageList")).ItemsSource = driveRows;
+            SiStorageList.ItemsSource = driveRows;
         }
         catch { }
     }
@@ -524,7 +524,7 @@ public partial class MainWindow
     private void CopySystemInfoButton_Click(object sender, RoutedEventArgs e)
     {
         RefreshSystemInfo();
-        var drives = (((ItemsControl)FindName("SiStorageList")).ItemsSource as IEnumerable<SystemInfoDriveRow>) ?? Array.Empty<SystemInfoDriveRow>();
+        var drives = (SiStorageList.ItemsSource as IEnumerable<SystemInfoDriveRow>) ?? Array.Empty<SystemInfoDriveRow>();
         bool pl = _language == "pl-PL";
         string text = string.Join(Environment.NewLine, new[]
         {

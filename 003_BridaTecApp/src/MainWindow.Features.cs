@@ -444,7 +444,6 @@ namespace BridaTec.App
 
             shell.Child = root;
             window.Content = shell;
-            var statusLabel = liveText;
             _overlayWindow = window;
             _overlayModeUi = new CompanionModeUi
             {
@@ -459,7 +458,7 @@ namespace BridaTec.App
                 NetworkValue = network.Value,
                 NetworkSub = network.Sub,
                 FpsText = fpsText,
-                StatusText = statusLabel,
+                StatusText = liveText,
                 StatusDot = dot,
                 MetricsGrid = metrics,
                 CpuCard = cpu.Card,
