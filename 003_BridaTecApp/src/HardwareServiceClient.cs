@@ -15,13 +15,13 @@ public sealed class HardwareServiceClient : IAsyncDisposable
 
     public async Task<bool> PingAsync(CancellationToken cancellationToken = default)
     {
-        return await SendCommandAsync("PING", cancellationToken) == "PONG";
+        return await SendCommandAsync(HardwareServiceProtocol.PingCommand, cancellationToken) == HardwareServiceProtocol.PongResponse;
     }
 
     public async Task<SensorSnapshot?> GetSnapshotAsync(CancellationToken cancellationToken = default)
     {
-        string response = await SendCommandAsync("GET_SNAPSHOT", cancellationToken);
-        if (string.IsNullOrWhiteSpace(response) || response == "NO_SNAPSHOT")
+        string response = await SendCommandAsync(HardwareServiceProtocol.GetSnapshotCommand, cancellationToken);
+        if (string.IsNullOrWhiteSpace(response) || response == HardwareServiceProtocol.NoSnapshotResponse)
         {
             return null;
         }
@@ -73,7 +73,7 @@ public sealed class HardwareServiceClient : IAsyncDisposable
         ResetConnection();
         _pipe = new NamedPipeClientStream(
             ".",
-            "BridaTec.HardwareService",
+            HardwareServiceProtocol.PipeName,
             PipeDirection.InOut,
             PipeOptions.Asynchronous);
 

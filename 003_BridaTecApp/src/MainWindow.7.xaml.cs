@@ -38,7 +38,7 @@ public partial class MainWindow : Window {
                     for (int offset = 0; offset + structureSize <= length; offset += structureSize)
                     {
                         SystemLogicalProcessorInformation entry = Marshal.PtrToStructure<SystemLogicalProcessorInformation>(buffer + offset);
-                        if (entry.Relationship == 0)
+                        if (entry.Relationship == LogicalProcessorRelationship.RelationProcessorCore)
                         {
                             physicalCores++;
                         }
