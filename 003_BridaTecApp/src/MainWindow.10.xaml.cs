@@ -36,7 +36,7 @@ public partial class MainWindow : Window
         string Kind,
         bool Read);
 
-    private sealed partial record OverlayLayoutPreset(
+    private sealed record OverlayLayoutPreset(
         double Width,
         double Height,
         double HeaderHeight,

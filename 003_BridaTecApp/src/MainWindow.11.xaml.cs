@@ -8,10 +8,6 @@ namespace BridaTec.App
 {
     public partial class MainWindow : Window
     {
-        private sealed partial record OverlayLayoutPreset
-        {
-        }
-
         private sealed record FpsSnapshot(double? CurrentFps, double? OnePercentLow, string ProcessName);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
