@@ -1,7 +1,7 @@
 using BridaTec.Core;
 using BridaTec.Sensors;
 
-// The hardware service: dotnet run --project 001_BridaTecSensors [Basic|Gaming|Minimal]
+// The hardware service: dotnet run --project src/BridaTec.Sensors [Basic|Gaming|Minimal]
 var profile = args.Length > 0 ? Enum.Parse<MonitoringProfile>(args[0], ignoreCase: true) : MonitoringProfile.Basic;
 
 using var cancellation = new CancellationTokenSource();
